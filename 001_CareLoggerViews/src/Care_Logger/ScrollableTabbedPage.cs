@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Care_Logger
+{
+    public class ScrollableTabbedPage : TabbedPage
+    {
+        public ScrollableTabbedPage ()
+        {
+
+        }
+    }
+}

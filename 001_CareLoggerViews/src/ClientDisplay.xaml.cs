@@ -1,0 +1,23 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Care_Logger.Views
+{
+    /// <summary>
+    /// Compiles the view's XAML at build time, reporting markup errors then rather than at runtime.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    internal class ClientDisplay
+    {
+        /// <summary>
+        /// Name and ID have no checks, so null names and any integer are accepted.
+        /// </summary>
+        public string Name { get; set; }
+
+        public int ID { get; set; }
+
+        public ClientDisplay()
+        {
+        }
+    }
+}
