@@ -11,7 +11,6 @@ using Rg.Plugins.Popup.Extensions;
 
 using Newtonsoft.Json.Linq;
 
-using Care_Logger.ViewModels;
 using Plugin.Media;
 using Xamarin.Essentials;
 

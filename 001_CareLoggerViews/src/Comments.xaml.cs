@@ -248,7 +248,7 @@ namespace Care_Logger.Views
         void OtherStaff_Tapped(System.Object sender, System.EventArgs e)
         {
             // The picker gets the full list and the list view it fills back in.
-            ClientNavShell.SelectMultiple page = new ClientNavShell.SelectMultiple(szOtherStaffFull, cbOtherStaff, 0);
+            SelectMultiple page = new SelectMultiple(szOtherStaffFull, cbOtherStaff, 0);
             Navigation.PushAsync(page);
         }
 
@@ -372,7 +372,7 @@ namespace Care_Logger.Views
 
         private void Comments_Tapped(object sender, EventArgs e)
         {
-            ClientNavShell.WitnessComments page = new ClientNavShell.WitnessComments();
+            WitnessComments page = new WitnessComments();
             Navigation.PushAsync(page);
 
         }

@@ -9,6 +9,9 @@ namespace Care_Logger.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Details : ContentPage
     {
+        public static Details m_Details;
+        public static string m_szDate = "";
+        public static string m_szStaff = "";
         string[][] szWitnessesFull;
         string[][] szWitnessesSelected;
         string[][] szTypesFull;

@@ -55,8 +55,8 @@ namespace Care_Logger.Views
 
             if(App.m_szCustomer=="Obvivo")
             {
-                Triggers.m_Triggers.IsVisible = false;
-                Children.Remove(Triggers.m_Triggers);
+                Views.Triggers.m_Triggers.IsVisible = false;
+                Children.Remove(Views.Triggers.m_Triggers);
             }
 
             BarBackgroundColor = Color.FromHex(App.mp.m_szColour);
@@ -95,7 +95,7 @@ namespace Care_Logger.Views
                     Description.m_Description.SetValues(szIncidentDetails[0]);
                     if (App.m_szCustomer != "Obvivo")
                     {
-                        Triggers.m_Triggers.SetValues(szIncidentDetails[0]);
+                        Views.Triggers.m_Triggers.SetValues(szIncidentDetails[0]);
                     }
                     Injuries.m_Injuries.SetValues(szIncidentDetails[0]);
                     Intervention.m_Intervention.SetValues(szIncidentDetails[0]);
@@ -380,7 +380,7 @@ namespace Care_Logger.Views
             if (szIn != null)
             {
                 string[][] szTriggerAntecedentXRef = App.mp.getReturnedRows(szIn);
-                Triggers.m_Triggers.FillTriggerAntecedentXRef(szTriggerAntecedent, szTriggerAntecedentXRef);
+                Views.Triggers.m_Triggers.FillTriggerAntecedentXRef(szTriggerAntecedent, szTriggerAntecedentXRef);
             }
             return true;
         }
@@ -390,7 +390,7 @@ namespace Care_Logger.Views
             if (szIn != null)
             {
                 string[][] szDeescalationTechniquesXRef = App.mp.getReturnedRows(szIn);
-                Triggers.m_Triggers.FillDeescalationTechniquesXRef(szDeescalationTechniques, szDeescalationTechniquesXRef);
+                Views.Triggers.m_Triggers.FillDeescalationTechniquesXRef(szDeescalationTechniques, szDeescalationTechniquesXRef);
             }
             return true;
         }
@@ -445,7 +445,7 @@ namespace Care_Logger.Views
             bAllSaved = bAllSaved && Description.m_Description.GetValues();
             if (App.m_szCustomer != "Obvivo")
             {
-                bAllSaved = bAllSaved && Triggers.m_Triggers.GetValues();
+                bAllSaved = bAllSaved && Views.Triggers.m_Triggers.GetValues();
             }
             bAllSaved = bAllSaved && Injuries.m_Injuries.GetValues();
             string sz = "";
@@ -467,7 +467,7 @@ namespace Care_Logger.Views
                 
                 if (App.m_szCustomer != "Obvivo")
                 {
-                    szURL += Triggers.m_Triggers.OfflineData();
+                    szURL += Views.Triggers.m_Triggers.OfflineData();
                 }
                 szURL += Injuries.m_Injuries.OfflineData();
                 szURL += Intervention.m_Intervention.OfflineData();

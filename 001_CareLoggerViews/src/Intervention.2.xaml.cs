@@ -1,18 +1,12 @@
 using System;
 using System.Runtime.InteropServices.ComTypes;
-using Care_Logger.Data;
-using Care_Logger.Extensions;
-using Care_Logger.Helpers;
-using Care_Logger.ViewModels;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static Care_Logger.App;
-using Care_Logger.Popups;
 
 namespace Care_Logger.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Intervention : ContentPage
     {
         private StackLayout mainPanel1;
@@ -64,17 +58,6 @@ namespace Care_Logger.Views
         private Button btnFollowUp;
         private Button btnSave;
         private Button btnCancel;
-
-        public Intervention()
-        {
-            InitializeComponent();
-        }
-
-        protected async void TechniquesEmployed_Tapped(object sender, ItemTappedEventArgs e)
-        {
-
-            await Navigation.PushPopupAsync(new PhyIntCheckbox(cbPhysicalIntervention, tbInterventionDetails));
-        }
 
         private void InitializeComponent()
         {

@@ -3,7 +3,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Care_Logger.Models;
 using System.Collections.ObjectModel;
 
 namespace Care_Logger.Views

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Care_Logger.SQL;
 
 namespace Care_Logger.Views
 {

@@ -7,6 +7,7 @@ using Xamarin.Forms.Xaml;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using System.Diagnostics;
+using Switch = Xamarin.Forms.Switch;
 
 namespace Care_Logger.Views
 {

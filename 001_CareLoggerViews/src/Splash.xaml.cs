@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using static Care_Logger.SQL;
 
 using Xamarin.Essentials;
 

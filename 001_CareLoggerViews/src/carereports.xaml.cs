@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Care_Logger.Views
 {
-    [XamlFilePath("Views\\carereports.xaml")]
     public partial class carereports : ContentPage
     {
         private int m_type;

@@ -4,7 +4,6 @@ using static Care_Logger.App;
 using Xamarin.Forms.Xaml;
 using System.Net.Http;
 using Newtonsoft.Json;
-using Care_Logger.Model;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using PCLCrypto;

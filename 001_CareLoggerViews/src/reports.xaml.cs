@@ -4,7 +4,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Net.Http;
-using Care_Logger.Classes;
 using Newtonsoft.Json.Converters;
 using Plugin.Media;
 using Plugin.Media.Abstractions;

@@ -461,7 +461,7 @@ namespace Care_Logger
             }
         }
 
-        async public void CallServerFunctionRetryOff(Page pg, string szFunction, System.Func<string, bool> HandleOutput, System.Func<FailData, bool> HandleFail, bool bDecrypt, string SaveName, bool offline)
+        async public void CallServerFunctionRetryOff(Page pg, string szFunction, System.Func<string, bool> HandleOutput, System.Func<FailData, bool> HandleFail, bool bDecrypt, string SaveName, bool offline = false)
         {
             if (offline && SaveName == "SavedRecord")
             {
