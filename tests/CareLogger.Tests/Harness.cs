@@ -1,0 +1,123 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CareLogger.Tests
+{
+    /// <summary>
+    /// Runs the stand-in phone and the server replacement as a user does (README), each as its own
+    /// process, built by the solution beside this project.
+    /// </summary>
+    public sealed class Harness : IDisposable
+    {
+        static readonly string Root = FindRoot();
+        static readonly string Configuration = Path.GetFileName(Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)));
+
+        readonly string folder = Path.Combine(Path.GetTempPath(), "carelogger-tests", Guid.NewGuid().ToString("N"));
+        Process server;
+
+        public Harness()
+        {
+            Directory.CreateDirectory(folder);
+            PhoneData = Path.Combine(folder, "phone");
+        }
+
+        public string PhoneData { get; }
+
+        public int Port { get; private set; }
+
+        public string Server => $"127.0.0.1:{Port}";
+
+        static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "CareLogger.sln")))
+                dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        static string Output(string project) => Path.Combine(Root, "stubs", project, "bin", Configuration, "net10.0", project + ".dll");
+
+        /// <summary>Starts the server replacement on a free port with a new database.</summary>
+        public void StartServer()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = folder };
+            foreach (var a in new[] { Output("CareServer"), "--urls", $"http://{Server}", "--db", Path.Combine(folder, "care.db") })
+                start.ArgumentList.Add(a);
+            server = Process.Start(start);
+            server.OutputDataReceived += (s, e) => { };
+            server.ErrorDataReceived += (s, e) => { };
+            server.BeginOutputReadLine();
+            server.BeginErrorReadLine();
+            var clock = Stopwatch.StartNew();
+            while (true)
+            {
+                try
+                {
+                    using (var client = new TcpClient())
+                    {
+                        client.Connect(IPAddress.Loopback, Port);
+                        return;
+                    }
+                }
+                catch (SocketException) when (clock.Elapsed < TimeSpan.FromSeconds(60) && !server.HasExited)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+        }
+
+        /// <summary>Starts the phone, types the commands, ends it and returns what it printed.</summary>
+        public string Phone(params string[] commands)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            start.ArgumentList.Add(Output("PhoneHost"));
+            start.ArgumentList.Add(PhoneData);
+            if (Port != 0)
+                start.Environment["http_proxy"] = $"http://{Server}";
+            using (var phone = Process.Start(start))
+            {
+                var output = new StringBuilder();
+                phone.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                phone.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                phone.BeginOutputReadLine();
+                phone.BeginErrorReadLine();
+                foreach (var command in commands)
+                    phone.StandardInput.WriteLine(command);
+                phone.StandardInput.Close();
+                if (!phone.WaitForExit(180000))
+                    phone.Kill(true);
+                phone.WaitForExit();
+                lock (output)
+                    return output.ToString();
+            }
+        }
+
+        /// <summary>The commands that point the phone's settings at the server replacement.</summary>
+        public string[] Setup() => new[] { "tap Configure", "tap Settings", "type tbPIN 0000", "tap OK", $"type tbIP {Server}", "tap Save" };
+
+        public void Dispose()
+        {
+            if (server != null && !server.HasExited)
+                server.Kill(true);
+            try
+            {
+                Directory.Delete(folder, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
