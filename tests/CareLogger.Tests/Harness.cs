@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -106,6 +107,12 @@ namespace CareLogger.Tests
 
         /// <summary>The commands that point the phone's settings at the server replacement.</summary>
         public string[] Setup() => new[] { "tap Configure", "tap Settings", "type tbPIN 0000", "tap OK", $"type tbIP {Server}", "tap Save" };
+
+        /// <summary>Setup, then log in with Enter in the password box (the Login button ends at the licence check).</summary>
+        public string[] LogIn(string name, string password) => Setup().Concat(new[] { "tap Log In", $"type tbName {name}", $"type tbPassword {password}", "enter tbPassword" }).ToArray();
+
+        /// <summary>What the phone printed after the last time it was given this command.</summary>
+        public static string After(string output, string command) => output.Substring(output.LastIndexOf("> " + command) + 2 + command.Length);
 
         public void Dispose()
         {
