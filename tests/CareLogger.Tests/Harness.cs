@@ -111,8 +111,15 @@ namespace CareLogger.Tests
         /// <summary>Setup, then log in with Enter in the password box (the Login button ends at the licence check).</summary>
         public string[] LogIn(string name, string password) => Setup().Concat(new[] { "tap Log In", $"type tbName {name}", $"type tbPassword {password}", "enter tbPassword" }).ToArray();
 
-        /// <summary>What the phone printed after the last time it was given this command.</summary>
-        public static string After(string output, string command) => output.Substring(output.LastIndexOf("> " + command) + 2 + command.Length);
+        /// <summary>What the phone printed after the last time it was given this command, up to the end of the next screen shown.</summary>
+        public static string After(string output, string command)
+        {
+            output = output.Replace("\r\n", "\n");
+            string rest = output.Substring(output.LastIndexOf("> " + command + "\n") + command.Length + 3);
+            int show = command == "show" ? 0 : rest.IndexOf("> show\n");
+            int end = show < 0 ? -1 : rest.IndexOf("\n> ", show);
+            return end < 0 ? rest : rest.Substring(0, end + 1);
+        }
 
         public void Dispose()
         {
