@@ -251,7 +251,7 @@ namespace PhoneHost
             else
                 switch (t.Element)
                 {
-                    case Button button: button.SendClicked(); break;
+                    case Button button: button.SendPressed(); button.SendReleased(); button.SendClicked(); break;
                     case Switch toggle: toggle.IsToggled = !toggle.IsToggled; break;
                     case CheckBox check: check.IsChecked = !check.IsChecked; break;
                     case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
