@@ -63,7 +63,7 @@ namespace Care_Logger.Views
 		    }
 
 		    String szAreas = "";
-		    foreach (var area in App.mp.selectedAreas)
+		    foreach (var area in cbArea.SelectedIndex > 0 ? new[] { cbArea.Items[cbArea.SelectedIndex] } : App.mp.selectedAreas.ToArray())
 		    {
 			    szAreas = szAreas + "'" + area + "',";
 		    }
