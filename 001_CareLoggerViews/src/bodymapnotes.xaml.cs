@@ -240,6 +240,7 @@ namespace Care_Logger.Views
                 {
                     file.GetStream().CopyTo(memoryStream);
                     file.Dispose();
+                    file = null;
                     bOut = memoryStream.ToArray();
                 }
             }
