@@ -24,6 +24,7 @@ namespace Care_Logger.Views
         bodymapobject m_bmo;
         string[][] szBodyMapComments;
         MediaFile file;
+        bool m_bClosed;
 
         /// <summary>
         /// Page for one body-map area: lists each note with its earlier comments and a per-note
@@ -205,7 +206,10 @@ namespace Care_Logger.Views
                 {
                     DisplayAlert("Communications Problem", "Body map download failed", "Close");
                 }
-                Navigation.PopAsync();
+                // One reply comes for each note saved; only the first closes the page.
+                if (!m_bClosed)
+                    Navigation.PopAsync();
+                m_bClosed = true;
             }
 
             return true;
