@@ -27,14 +27,20 @@ public static class Crypto
         {
             return "";
         }
-        using Aes aes = Aes.Create();
-        aes.Key = Key;
-        byte[] data = aes.DecryptEcb(Convert.FromHexString(hex), PaddingMode.None);
+        byte[] data = DecryptBytes(hex);
         int length = data.Length;
         while (length > 0 && data[length - 1] == 0)
         {
             length--;
         }
         return Encoding.Latin1.GetString(data, 0, length);
+    }
+
+    // The bytes of an encrypted hex text, NULs and all.
+    public static byte[] DecryptBytes(string hex)
+    {
+        using Aes aes = Aes.Create();
+        aes.Key = Key;
+        return aes.DecryptEcb(Convert.FromHexString(hex), PaddingMode.None);
     }
 }

@@ -194,7 +194,7 @@ namespace Care_Logger
             if (fds.Count > 0)
             {
                 FailData fd = fds[0];
-                CallServerFunctionRetry(null, fd.function, HandleClock, HandleClockFail, true);
+                CallServerFunctionRetry(null, fd.function, HandleClock, HandleClockFail, !fd.function.StartsWith("AddIncidentEx"));
             }
             main.ip.WriteMessage(0);
             return true;
@@ -212,7 +212,7 @@ namespace Care_Logger
             if (fds.Count > 0)
             {
                 FailData fd = fds[0];
-                CallServerFunctionRetry(null, fd.function, HandleClock, HandleClockFail, true);
+                CallServerFunctionRetry(null, fd.function, HandleClock, HandleClockFail, !fd.function.StartsWith("AddIncidentEx"));
             }
             return true;
         }
