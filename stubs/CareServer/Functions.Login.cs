@@ -10,9 +10,13 @@ public static partial class Functions
     // app say "Licence ID unavailable" (login.xaml.cs HandleLicence); Enter in the password box skips it.
     public static string GetLicenceID(Req r) => Reply.Enc("0");
 
-    // ";;;<service version>;;;<customer>;;;" from the settings table.
-    public static string GetVersion(Req r) =>
-        Reply.Enc(";;;" + Reply.Clean(Setting(r, "ServiceVersion")) + ";;;" + Reply.Clean(Setting(r, "Customer")) + ";;;");
+    // ";;;<service version>;;;<customer>;;;" from the settings table; a "Customer <project>" setting
+    // names the customer of that project (nProject is "<project>" or "<project>;<login ID>").
+    public static string GetVersion(Req r)
+    {
+        string customer = Setting(r, "Customer " + r.Arg("nProject").Split(';')[0]);
+        return Reply.Enc(";;;" + Reply.Clean(Setting(r, "ServiceVersion")) + ";;;" + Reply.Clean(customer != "" ? customer : Setting(r, "Customer")) + ";;;");
+    }
 
     // The named user (matched trimmed, case-insensitively) with its permission sets, as XML. The app
     // checks the password itself against PASSWORD (login.xaml.cs checkPassword).

@@ -32,3 +32,7 @@ INSERT INTO care_plans (id, client_id, problem, date, staff, need, goals, action
 
 INSERT INTO care_plan_files (client_id, path, data) VALUES
     (1, 'C:\CarePlans\ann-smith-care-plan.txt', X'4341524520504C414E202D20416E6E20536D6974680D0A4D6F62696C6974793A2077616C6B732077697468206120737469636B3B2074776F20737461666620666F722074686520626174682E0D0A446965743A2064696162657469632C206E6F2061646465642073756761722E0D0A');
+
+-- Project 2 (Settings, Project) is customer AlviRen, for whom the app shows the care-plan
+-- Attachments button.
+INSERT INTO settings (name, value) VALUES ('Customer 2', 'AlviRen');
