@@ -225,7 +225,7 @@ namespace Care_Logger.Views
 
                 string[][] szImageRow = App.mp.getReturnedRows(szIn);
 
-
+                this.img.Source = null;
 
                 if (szImageRow.Length > 0)
                 {
