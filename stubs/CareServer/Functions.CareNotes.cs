@@ -18,7 +18,7 @@ public static partial class Functions
         int client = r.Int("nID"), eval = r.Int("nEvalID");
         string[] last = r.Db.Rows("select id, phonetime, staff from evaluation_records where client_id = @p0 and eval_id = @p1 " +
             "order by phonetime desc, id desc limit 1", client, eval).FirstOrDefault() ?? ["0", "", ""];
-        var root = new XElement("ITEMS", new XAttribute("LASTDATE", last[1]), new XAttribute("LASTSTAFF", last[2]));
+        var root = new XElement("ITEMS", new XAttribute("LASTDATE", last[1]), new XAttribute("LASTSTAFF", last[2]), "");
         foreach (string[] item in r.Db.Rows("select id, description, dropdown from evaluation_items where eval_id = @p0 order by pos", eval))
         {
             string selection = r.Db.Value("select selection from evaluation_answers where record_id = @p0 and item_id = @p1", last[0], item[0]);
