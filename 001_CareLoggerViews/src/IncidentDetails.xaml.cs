@@ -758,7 +758,7 @@ namespace Care_Logger.Views
                 foreach (string[] szRow in szEmployeeDetails)
                 {
                     string szName = szRow[1] + ", " + szRow[2];
-                    if (szName == szVals[36])
+                    if (szName == Comments.m_Comments.GetOnCallStaff())
                     {
                         emqRow.To = szRow[3];
                     }
@@ -780,7 +780,7 @@ namespace Care_Logger.Views
                 foreach (string[] szRow in szEmployeeDetails)
                 {
                     string szName = szRow[1] + ", " + szRow[2];
-                    if (szName == szVals[39])
+                    if (szName == Comments.m_Comments.GetManager())
                     {
                         emqRow.To = szRow[3];
                     }
@@ -881,7 +881,7 @@ namespace Care_Logger.Views
                 foreach (string[] szRow in szEmployeeDetails)
                 {
                     string szName = szRow[1] + ", " + szRow[2];
-                    if (szName == Comments.m_Comments.GetOnCallStaff())
+                    if (szName == Comments.m_Comments.GetManager())
                     {
                         emqRow.To = szRow[3];
                     }
