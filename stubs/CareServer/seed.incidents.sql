@@ -18,7 +18,7 @@ INSERT INTO template_60090 (DOC_ID, spIncidentRefId, spIncidentClient, spInciden
      '0', '0', '0', '0', '0', '0', 'Alarm on the garden door', '0', '0', '0', '', '0', '', '0', '0'),
     (2, 1, 'Ann Smith', '2026-11-20 09:30:00', 'Ann shouted at another resident', '2026-11-20 08:45', 'Evans, Mary',
      'Dining Room', 'Beech Wing', 'Under 5 minutes', '1', 'Seat taken', 'Offered another seat', 'No',
-     '0', '0', '0', '0', '0', '0', 'Keep her usual seat free', '0', '0', '1', 'Hughes, Tom', '0', '', '0', '0'),
+     '1', '0', '1', '0', '0', '0', 'Keep her usual seat free', '0', '1', '1', 'Hughes, Tom', '1', 'Jones, Carol', '1', '0'),
     (3, 1, 'Ann Smith', '2026-10-05 19:30:00', 'Ann refused her evening meal', '2026-10-05 19:00', 'Jones, Carol',
      'Dining Room', 'Beech Wing', 'Under 5 minutes', '1', 'Noise', 'Quiet room', 'No',
      '0', '0', '0', '0', '0', '0', 'Quieter meal times', '0', '0', '0', '', '0', '', '0', '0'),
@@ -30,6 +30,8 @@ INSERT INTO template_60093 (DOC_ID, IncidentTypeRefId, IncidentTypeNameId) VALUE
 INSERT INTO template_60104 (DOC_ID, AutismSpecificFactorXRefRefId, AutismSpecificFactorXRefNameId) VALUES (1, 1, 1), (2, 2, 2), (3, 3, 3), (4, 1, 4);
 INSERT INTO template_60105 (DOC_ID, TriggerAntecedentXRefRefId, TriggerAntecedentXRefNameId) VALUES (1, 1, 1), (2, 3, 2), (3, 2, 3), (4, 1, 4);
 INSERT INTO template_60106 (DOC_ID, DeescalationTechniquesXRefRefId, DeescalationTechniquesXRefNameId) VALUES (1, 1, 1), (2, 3, 2), (3, 1, 3), (4, 2, 4);
+INSERT INTO template_60094 (DOC_ID, IncidentClientsInjuredRefId, IncidentClientsInjuredNameId) VALUES (1, 1, 2);
+INSERT INTO template_60118 (DOC_ID, IncidentInformXRefRefId, IncidentInformXRefNameId) VALUES (1, 2, 2);
 INSERT INTO template_60116 (DOC_ID, WitnessCommentsDate, WitnessCommentsStaffName, WitnessCommentsComments, WitnessCommentsRefId) VALUES
     (1, '2026-11-20 10:00', 'Hughes, Tom', 'Ann calmed down quickly', 2);
 INSERT INTO template_60109 (DOC_ID, IncidentFollowUpDate, IncidentFollowUpEmployee, IncidentFollowUpStaffGrade, IncidentFollowUpAdviceGiven, IncidentFollowUpAction, IncidentFollowUpRefId) VALUES
