@@ -7,38 +7,38 @@ public static partial class Functions
     // The incident (60090), its cross references and e-mails; %%% in them is the new incident's ID.
     // The reply is the new ID, not encrypted.
     public static string AddIncidentEx(Req r) =>
-        Save(r, 60090, [60091, 60093, 60094, 60095, 60104, 60105, 60106, 60107, 60118, 60119], null).ToString();
+        SaveIncidentRecords(r, 60090, [60091, 60093, 60094, 60095, 60104, 60105, 60106, 60107, 60118, 60119], null).ToString();
 
     // A follow-up (60109) and its e-mails; %%% in them is the incident's ID.
     public static string AddFollowUp(Req r)
     {
-        Save(r, 60109, [60119], "IncidentFollowUpRefId");
+        SaveIncidentRecords(r, 60109, [60119], "IncidentFollowUpRefId");
         return Reply.Enc("OK");
     }
 
     // A witness comment (60116) and its e-mails; %%% in them is the incident's ID.
     public static string AddWitnessComments(Req r)
     {
-        Save(r, 60116, [60119], "WitnessCommentsRefId");
+        SaveIncidentRecords(r, 60116, [60119], "WitnessCommentsRefId");
         return Reply.Enc("OK");
     }
 
     // A signing (60111) and its statutory notifications (60115); %%% in them is the new signing's ID.
     public static string AddSigning(Req r)
     {
-        Save(r, 60111, [60115], null);
+        SaveIncidentRecords(r, 60111, [60115], null);
         return Reply.Enc("OK");
     }
 
     // szSQL = <HEX main>[:::<TID>szSQL=<HEX child>]...:::;;; where each decrypts to Col:::value;;;...
     // Inserts the main record into template_<table>, then each child into template_<TID> (only the
     // tables given) with %%% replaced by the new main ID, or by the main record's refColumn value.
-    static long Save(Req r, int table, int[] children, string refColumn)
+    static long SaveIncidentRecords(Req r, int table, int[] children, string refColumn)
     {
         string[] tokens = r.Arg("szSQL").Split(":::");
         using var transaction = r.Db.BeginTransaction();
-        Dictionary<string, string> main = Record(Crypto.Decrypt(tokens[0]));
-        long id = Insert(r, table, main);
+        Dictionary<string, string> main = IncidentRecord(Crypto.Decrypt(tokens[0]));
+        long id = InsertIncidentRecord(r, table, main);
         string replacement = refColumn == null ? id.ToString() : main.GetValueOrDefault(refColumn, "");
         foreach (string token in tokens.Skip(1).Where(t => t.Contains("szSQL=")))
         {
@@ -48,14 +48,14 @@ public static partial class Functions
             {
                 throw new InvalidOperationException($"template_{child} is not a child of template_{table}");
             }
-            Insert(r, child, Record(Crypto.Decrypt(token[(at + "szSQL=".Length)..]).Replace("%%%", replacement)));
+            InsertIncidentRecord(r, child, IncidentRecord(Crypto.Decrypt(token[(at + "szSQL=".Length)..]).Replace("%%%", replacement)));
         }
         transaction.Commit();
         return id;
     }
 
     // Col:::value;;;Col:::value;;; -> columns by name (case-insensitive).
-    static Dictionary<string, string> Record(string text)
+    static Dictionary<string, string> IncidentRecord(string text)
     {
         var record = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         foreach (string part in text.Split(";;;"))
@@ -71,7 +71,7 @@ public static partial class Functions
 
     // Inserts the record's values for the columns the table has (names from the table itself, values
     // bound) and returns the new DOC_ID.
-    static long Insert(Req r, int table, Dictionary<string, string> record)
+    static long InsertIncidentRecord(Req r, int table, Dictionary<string, string> record)
     {
         List<string> columns = r.Db.Rows($"select name from pragma_table_info('template_{table}') where name <> 'DOC_ID'")
             .Select(row => row[0]).Where(record.ContainsKey).ToList();
