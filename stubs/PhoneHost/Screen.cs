@@ -276,9 +276,13 @@ namespace PhoneHost
         /// <summary>X is the number from the last show, or an element's x:Name, or its text.</summary>
         public static Target Find(string x, Screen last)
         {
-            if (int.TryParse(x, out int n) && last != null && n >= 1 && n <= last.targets.Count)
-                return last.targets[n - 1];
             Screen now = Build();
+            if (int.TryParse(x, out int n) && last != null && n >= 1 && n <= last.targets.Count)
+            {
+                // Only while the element is still on the screen the user sees.
+                Target t = last.targets[n - 1];
+                return now.targets.Any(o => o.Element == t.Element && o.Row == t.Row && o.Tabs == t.Tabs) ? t : null;
+            }
             return now.targets.FirstOrDefault(t => t.Name == x)
                 ?? now.targets.FirstOrDefault(t => t.Text == x)
                 ?? now.targets.FirstOrDefault(t => string.Equals(t.Text, x, StringComparison.OrdinalIgnoreCase));

@@ -79,6 +79,13 @@ namespace CareLogger.Tests
             }
         }
 
+        /// <summary>Stops the server replacement; StartServer starts it again on the same database.</summary>
+        public void StopServer()
+        {
+            server.Kill(true);
+            server.WaitForExit();
+        }
+
         /// <summary>Starts the phone, types the commands, ends it and returns what it printed.</summary>
         public string Phone(params string[] commands)
         {
