@@ -14,3 +14,6 @@ INSERT INTO policies (id, description, path, bytes) VALUES
         CAST('Fire safety' || char(10) || 'Raise the alarm, close doors, meet at the front car park.' || char(10) AS BLOB)),
     (2, 'Safeguarding adults', 'C:\Policies\safeguarding-adults.txt',
         CAST('Safeguarding adults' || char(10) || 'Report any concern to the manager on duty the same day.' || char(10) AS BLOB));
+
+-- Project 3 (Settings, Product ID) is customer MELDAREL Care, for whom the app shows Risk Attachments.
+INSERT INTO settings (name, value) VALUES ('Customer 3', 'MELDAREL Care');

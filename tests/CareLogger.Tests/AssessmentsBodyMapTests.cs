@@ -77,10 +77,10 @@ namespace CareLogger.Tests
         {
             using var h = new Harness();
             h.StartServer();
-            // Only these customers see Risk Attachments (carepage.xaml.cs).
-            Sql(h, "update settings set value = 'MELDAREL Care' where name = 'Customer'");
-            string output = h.Phone(Care(h, "tap Risk Attachments", "show", "tap Falls risk plan", "tap Back", "tap Back", "tap Back",
-                "tap Policies and Procedures", "show", "tap Fire safety"));
+            // Only some customers see Risk Attachments (carepage.xaml.cs): project 3 is one.
+            string output = h.Phone(new[] { "tap Configure", "tap Settings", "type tbPIN 0000", "tap OK", "type tbProduct 3", "tap Save" }
+                .Concat(Care(h, "tap Risk Attachments", "show", "tap Falls risk plan", "tap Back", "tap Back", "tap Back",
+                "tap Policies and Procedures", "show", "tap Fire safety")).ToArray());
             string[] shows = Shows(output);
             Assert.Contains("Button \"Falls risk plan\"", shows[0]);
             Assert.Contains("Button \"Hoist check\"", shows[0]);
