@@ -20,7 +20,6 @@ namespace PhoneHost
         public string Text;
         public ListView List;
         public int Row;
-        public object MenuItem;
         public TabbedPage Tabs;
     }
 
@@ -112,7 +111,7 @@ namespace PhoneHost
                     for (int i = 0; i < list.TemplatedItems.Count; i++)
                     {
                         string text = string.Join(" | ", CellTexts(list.TemplatedItems[i]));
-                        screen.Add(0, new Target { Element = list, List = list, Row = i, MenuItem = list.TemplatedItems[i].BindingContext, Text = text }, $"menu \"{text}\"");
+                        screen.Add(0, new Target { Element = list, List = list, Row = i, Text = text }, $"menu \"{text}\"");
                     }
             return screen;
         }

@@ -43,17 +43,14 @@ namespace Plugin.Media.Abstractions
     public enum PhotoSize
     {
         Small,
-        Medium,
-        Large,
-        Full,
     }
 
     public class StoreCameraMediaOptions
     {
         public string Directory { get; set; }
         public string Name { get; set; }
-        public PhotoSize PhotoSize { get; set; } = PhotoSize.Full;
-        public int CompressionQuality { get; set; } = 100;
+        public PhotoSize PhotoSize { get; set; }
+        public int CompressionQuality { get; set; }
     }
 
     public class MediaFile : IDisposable

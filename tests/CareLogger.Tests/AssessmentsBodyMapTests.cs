@@ -13,9 +13,6 @@ namespace CareLogger.Tests
         static string[] Care(Harness h, params string[] commands) =>
             h.LogIn("carol", "carol123").Concat(new[] { "tap Service Users", "tap Care Notes" }).Concat(commands).ToArray();
 
-        // What each "show" printed, in order.
-        static string[] Shows(string output) => output.Replace("\r\n", "\n").Split("> show\n").Skip(1).ToArray();
-
         // The server's own database, for what the phone cannot show.
         static SqliteConnection Db(Harness h)
         {
@@ -40,7 +37,7 @@ namespace CareLogger.Tests
             string output = h.Phone(Care(h, "tap Risk Assessments", "tap Falls", "show", "pick 9 High", "tap Comments",
                 "type tbComments Reviewed with Ann", "tap Assessment", "show", "tap Back", "tap Save", "show",
                 "tap Falls", "show", "tap Comments", "show"));
-            string[] shows = Shows(output);
+            string[] shows = Harness.Shows(output);
             Assert.Contains("tab \"Mobility\" *", shows[0]);
             Assert.Contains("row \"on | Walking aid\"", shows[0]);
             Assert.Contains("Picker = \"Frame\" (3 items)", shows[0]);
@@ -61,7 +58,7 @@ namespace CareLogger.Tests
             string output = h.Phone(Care(h, "tap Risk Assessments", "tap Moving and Handling", "show", "tap Back", "tap Back",
                 "tap Health Assessments", "show", "tap Nutrition", "show", "pick 6 Poor", "type 7 Eats half", "tap Save",
                 "tap Nutrition", "show"));
-            string[] shows = Shows(output);
+            string[] shows = Harness.Shows(output);
             Assert.Contains("row \"off | Hoist needed\"", shows[0]);
             Assert.Contains("Button \"Assessment\" (disabled)", shows[0]);
             Assert.Contains("row \"Nutrition\"", shows[1]);
@@ -81,7 +78,7 @@ namespace CareLogger.Tests
             string output = h.Phone(new[] { "tap Configure", "tap Settings", "type tbPIN 0000", "tap OK", "type tbProduct 3", "tap Save" }
                 .Concat(Care(h, "tap Risk Attachments", "show", "tap Falls risk plan", "tap Back", "tap Back", "tap Back",
                 "tap Policies and Procedures", "show", "tap Fire safety")).ToArray());
-            string[] shows = Shows(output);
+            string[] shows = Harness.Shows(output);
             Assert.Contains("Button \"Falls risk plan\"", shows[0]);
             Assert.Contains("Button \"Hoist check\"", shows[0]);
             Assert.Contains("Button \"Safeguarding adults\"", shows[1]);
@@ -104,7 +101,7 @@ namespace CareLogger.Tests
             string output = h.Phone(Care(h, "tap Body Map", "show", "tap 1", "type tbObservation Small cut on the forehead",
                 "tap Save Observation", "show", "tap 1", "show", "tap Back", "show", "tap 11", "show", "type 3 Fading well",
                 "type 4 Dressing changed", $"camera {photo}", "tap Add Photo", "tap Save Comments / Photo", "show", "tap 11", "show"));
-            string[] shows = Shows(output);
+            string[] shows = Harness.Shows(output);
             Assert.Contains("[1] bodymapobject (3,0) #6600FF00", shows[0]);
             Assert.Contains("[11] bodymapobject (2,5) #66FF0000", shows[0]);
             Assert.Equal(40, Regex.Matches(shows[0], "bodymapobject").Count);

@@ -118,6 +118,10 @@ namespace CareLogger.Tests
         /// <summary>Setup, then log in with Enter in the password box (the Login button ends at the licence check).</summary>
         public string[] LogIn(string name, string password) => Setup().Concat(new[] { "tap Log In", $"type tbName {name}", $"type tbPassword {password}", "enter tbPassword" }).ToArray();
 
+        /// <summary>The screen each show printed, in order.</summary>
+        public static string[] Shows(string output) => output.Replace("\r\n", "\n").Split("> show\n").Skip(1)
+            .Select(s => s.IndexOf("\n> ") < 0 ? s : s.Substring(0, s.IndexOf("\n> "))).ToArray();
+
         /// <summary>What the phone printed after the last time it was given this command, up to the end of the next screen shown.</summary>
         public static string After(string output, string command)
         {

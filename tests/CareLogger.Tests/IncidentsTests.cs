@@ -118,7 +118,7 @@ namespace CareLogger.Tests
             h.StartServer();
             string output = h.Phone(Incidents(h, "tap cbIncidents", "show", "tap Description", "show", "tap Triggers", "show",
                 "tap Injuries", "show", "tap Intervention", "show", "tap Medication", "show", "tap Notifications", "show"));
-            string[] tabs = output.Split("> show").Skip(1).ToArray();
+            string[] tabs = Harness.Shows(output);
             Assert.All(tabs, tab => Assert.Contains("Button \"Save\" (disabled)", tab));
             Assert.Contains("DatePicker DateOccurred = 2026-11-20 (disabled)", tabs[0]);
             Assert.Contains("Picker cbReportingStaff = \"Evans, Mary\" (4 items) (disabled)", tabs[0]);
@@ -148,7 +148,7 @@ namespace CareLogger.Tests
                 "tap Save", "tap Follow Up", "show", "tap Cancel",
                 "tap Sign", "tap cbStatutoryNotifications", "show", "tap 2", "tap OK", "tap Save", "tap Sign", "show",
                 "tap Cancel", "tap Cancel", "back", "tap Incidents", "show"));
-            string[] shown = output.Split("> show").Skip(1).ToArray();
+            string[] shown = Harness.Shows(output);
             Assert.Contains("List cbFollow (2 rows)", shown[0]);
             Assert.Contains("| Hughes, Tom | Ann calmed down quickly\"", shown[0]);
             Assert.Contains("| Jones, Carol | She apologised later\"", shown[0]);

@@ -14,12 +14,8 @@ namespace CareLogger.Tests
             string output = h.Phone(h.LogIn("carol", "carol123").Concat(commands).ToArray());
             Assert.DoesNotContain("CRASH", output);
             Assert.DoesNotContain("Communications Problem", output);
-            return Screens(output).Prepend(output).ToArray();
+            return Harness.Shows(output).Prepend(output).ToArray();
         }
-
-        // The whole output, then the screen printed by each show, in order.
-        static string[] Screens(string output) => output.Replace("\r\n", "\n").Split("> show\n").Skip(1)
-            .Select(s => s.IndexOf("\n> ") < 0 ? s : s.Substring(0, s.IndexOf("\n> "))).ToArray();
 
         [Fact]
         public void MessagesListsTheUsersOwnAndActionThenClearChangeAReceivedOne()
