@@ -160,6 +160,7 @@ namespace Care_Logger.Views
 
         void SelectAll_Tapped(object sender, EventArgs e)
         {
+            cbAreas.ItemsSource = null;
             App.mp.selectedAreas.Clear();
 
             string szAreas = ";;;";

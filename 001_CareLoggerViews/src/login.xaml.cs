@@ -113,12 +113,11 @@ namespace Care_Logger.Views
 
             m_bOffline = true;
             App.szAreaRows = new List<string>();
-            App.mp.CallServerFunctionRetryOff(this, "GetVersion", HandleVer, HandleFail, true, "Version", m_bOffline);
-
             tbName.IsEnabled = false;
             tbPassword.IsEnabled = false;
             btnLogin.IsEnabled = false;
 
+            App.mp.CallServerFunctionRetryOff(this, "GetVersion", HandleVer, HandleFail, true, "Version", m_bOffline);
         }
 
         public Boolean HandleLicence(string szIn)
@@ -541,20 +540,9 @@ namespace Care_Logger.Views
                 }
             }
 
-            bool bAreaFound = false;
+            App.mp.selectedAreas.RemoveAll(s => !App.szAreaRows.Contains(s));
 
-            for (int a = 0; a < App.szAreaRows.Count; a++)
-            {
-                foreach (string s in App.mp.selectedAreas)
-                {
-                    if (s == App.szAreaRows[a])
-                    {
-                        bAreaFound = true;
-                    }
-                }
-            }
-
-            if (App.mp.selectedAreas.Count == 0 || !bAreaFound)
+            if (App.mp.selectedAreas.Count == 0)
             {
                 string szSet = ";;;";
                 for (int a = 0; a < App.szAreaRows.Count; a++)

@@ -17,8 +17,39 @@ public static partial class Functions
             $"and CAREROOMSSENSOR in ({areas}) order by CAREROOMSName", args.ToArray()));
     }
 
-    // The service user's general notes, one line per row.
-    public static string WindowsCEGeneral(Req r) => Notes(r, "general");
+    // The service user's general notes, one line per row: the room, contacts and doctor lines from the
+    // record that Edit Service User saves, then the other stored general lines.
+    public static string WindowsCEGeneral(Req r)
+    {
+        int id = r.Int("nID");
+        string Value(string type, string name) => r.Db.Value("select v.value from client_values v join client_fields f " +
+            "on f.type = v.type and f.pos = v.pos where v.type = @p0 and v.record = @p1 and f.name = @p2", type, id, name).Trim();
+        string Join(params string[] parts) => string.Join(" ", parts.Where(p => p != ""));
+
+        var lines = new List<string[]>();
+        string area = r.Db.Value("select CAREROOMSSENSOR from template_1005 where DOC_ID = @p0", id);
+        string room = string.Join(", ", new[] { Value("clients", "Room"), area }.Where(p => p != ""));
+        if (room != "")
+        {
+            lines.Add(["Room : " + room]);
+        }
+        for (int n = 1; n <= 3; n++)
+        {
+            string type = "clientcontact" + n, relationship = Value(type, "Relationship");
+            string contact = Join(Value(type, "Name"), relationship == "" ? "" : "(" + relationship + ")", Value(type, "Phone"));
+            if (contact != "")
+            {
+                lines.Add([$"Contact {n} : {contact}"]);
+            }
+        }
+        string doctor = Join(Value("clientprofessionals", "GP"), Value("clientprofessionals", "GP_Phone"));
+        if (doctor != "")
+        {
+            lines.Add(["Doctor : " + doctor]);
+        }
+        lines.AddRange(r.Db.Rows("select text from client_notes where client_id = @p0 and kind = 'general' order by line", id));
+        return Reply.Rows(lines);
+    }
 
     // The service user's medical notes, one line per row.
     public static string WindowsCEMedical(Req r) => Notes(r, "medical");

@@ -1,7 +1,8 @@
 -- Stand-in for the app's care server (which can't be had): service users' notes and photos
 -- (protocol §3.2: WindowsCEGeneral, WindowsCEMedical, WindowsCEClientImageFile).
 
--- One line of a service user's general or medical notes, shown in line order.
+-- One line of a service user's general or medical notes, shown in line order (the general notes
+-- after the Room, Contact and Doctor lines that WindowsCEGeneral makes from the record).
 CREATE TABLE client_notes (
     client_id INTEGER NOT NULL,  -- template_1005 DOC_ID
     kind      TEXT NOT NULL,     -- 'general' or 'medical'

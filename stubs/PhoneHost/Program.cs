@@ -8,6 +8,7 @@ using Switch = Xamarin.Forms.Switch;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -96,14 +97,35 @@ namespace PhoneHost
             }
         }
 
-        /// <summary>What the platform does for each page built into the shown tree: its alerts may show.</summary>
+        /// <summary>What the platform does for each page built into the shown tree: its alerts may show,
+        /// and a navigation page gets a renderer that does its part of each push and pop.</summary>
         static void EnablePages()
         {
             if (Application.Current == null)
                 return;
             foreach (var page in Screen.AllPages())
+            {
                 if (!page.IsPlatformEnabled)
                     page.IsPlatformEnabled = true;
+                if (page is NavigationPage navigation && rendered.Add(navigation))
+                {
+                    var controller = (INavigationPageController)navigation;
+                    controller.PushRequested += Navigate;
+                    controller.PopRequested += Navigate;
+                    controller.PopToRootRequested += Navigate;
+                }
+            }
+        }
+
+        static readonly HashSet<NavigationPage> rendered = new HashSet<NavigationPage>();
+
+        /// <summary>The renderer's part of a push or pop: as a phone's animated page change, it finishes
+        /// on a later turn of the UI thread, and Xamarin.Forms queues navigation asked for meanwhile.</summary>
+        static void Navigate(object sender, NavigationRequestedEventArgs args)
+        {
+            var done = new TaskCompletionSource<bool>();
+            ui.Post(_ => done.SetResult(true), null);
+            args.Task = done.Task;
         }
 
         static void Alert(string title, string message, string[] buttons, object args)

@@ -84,10 +84,11 @@ namespace CareLogger.Tests
             using var h = new Harness();
             h.StartServer();
             string output = h.Phone(h.LogIn("carol", "carol123").Concat(new[] { "tap Areas", "show", "tap 4", "tap Save", "tap Areas", "show",
-                "tap Deselect All", "show", "tap Select All", "show" }).ToArray());
-            Assert.Contains("row \"Oak Wing | off\"", Harness.After(output, "tap Areas"));
+                "tap Select All", "tap Save", "tap Service Users", "show", "back", "tap Areas", "show", "tap Deselect All", "show" }).ToArray());
+            Assert.Contains("row \"Oak Wing | off\"", Harness.Shows(output)[1]);
+            Assert.Contains("Picker cbClients = \"Ann Smith\" (4 items)", Harness.After(output, "tap Service Users"));
+            Assert.DoesNotContain("| off", Harness.Shows(output)[3]);
             Assert.DoesNotContain("| on", Harness.After(output, "tap Deselect All"));
-            Assert.DoesNotContain("| off", Harness.After(output, "tap Select All"));
 
             string again = h.Phone("tap Log In", "type tbName carol", "type tbPassword carol123", "enter tbPassword", "tap Areas", "show",
                 "tap 2", "tap Save", "tap Areas", "show");
@@ -95,6 +96,16 @@ namespace CareLogger.Tests
             string kept = Harness.After(again, "tap Save");
             Assert.Contains("row \"Beech Wing | off\"", kept);
             Assert.Contains("row \"Oak Wing | on\"", kept);
+        }
+
+        [Fact]
+        public void LogInKeepsOnlyTheAreasOfTheUser()
+        {
+            using var h = new Harness();
+            h.StartServer();
+            string output = h.Phone(h.LogIn("carol", "carol123").Concat(new[] { "tap Areas", "tap Deselect All", "show", "tap 2", "tap 6", "tap Save",
+                "tap Log Out", "tap Log In", "type tbName sam", "type tbPassword sam123", "enter tbPassword", "tap Service Users", "show" }).ToArray());
+            Assert.Contains("Picker cbClients = \"Ann Smith\" (2 items)", Harness.After(output, "tap Service Users"));
         }
     }
 }

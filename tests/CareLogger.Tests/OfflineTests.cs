@@ -6,9 +6,9 @@ namespace CareLogger.Tests
     /// <summary>Synchronise, log in offline, offline pages, stored records and Send stored data.</summary>
     public class OfflineTests
     {
-        /// <summary>Logs in online as carol and synchronises the selected areas for offline use.</summary>
-        static string Synchronise(Harness h) =>
-            h.Phone(h.LogIn("carol", "carol123").Concat(new[] { "tap Areas", "tap Synchronise for offline use", "tap Save", "tap Log Out" }).ToArray());
+        /// <summary>Logs in online as carol, runs the commands and synchronises the selected areas for offline use.</summary>
+        static string Synchronise(Harness h, params string[] first) =>
+            h.Phone(h.LogIn("carol", "carol123").Concat(first).Concat(new[] { "tap Areas", "tap Synchronise for offline use", "tap Save", "tap Log Out" }).ToArray());
 
         static readonly string[] Offline = { "tap Log In", "type tbName carol", "type tbPassword carol123", "tap Login Off-line", "answer OK" };
 
@@ -19,11 +19,14 @@ namespace CareLogger.Tests
             h.StartServer();
             Assert.Contains("ALERT \"Synchronisation\": \"Synchronisation Complete\" [OK]", Synchronise(h));
 
-            string wrong = h.Phone("tap Log In", "type tbName carol", "type tbPassword nope", "tap Login Off-line", "answer OK", "show");
-            Assert.Contains("ALERT \"Password Authority\"", wrong);
-            Assert.Contains("== Login ==", Harness.After(wrong, "show"));
+            string output = h.Phone("tap Log In", "type tbName carol", "type tbPassword nope", "tap Login Off-line", "answer OK", "show",
+                "type tbPassword carol123", "tap Login Off-line", "answer OK", "show");
+            Assert.Contains("ALERT \"Password Authority\"", output);
+            string wrong = Harness.Shows(output)[0];
+            Assert.Contains("== Login ==", wrong);
+            Assert.DoesNotContain("(disabled)", wrong);
 
-            string menu = Harness.After(h.Phone(Offline.Concat(new[] { "show" }).ToArray()), "show");
+            string menu = Harness.Shows(output)[1];
             Assert.Contains("OFFLINE MODE Last Sync:", menu);
             Assert.Contains("Button \"Areas\" (disabled)", menu);
             Assert.Contains("Button \"Messages\" (disabled)", menu);
@@ -35,18 +38,32 @@ namespace CareLogger.Tests
         {
             using var h = new Harness();
             h.StartServer();
-            Synchronise(h);
+            Synchronise(h, "tap Service Users", "pick cbClients Ann Smith", "tap Edit Service User", "tap Main", "show", "type 3 7", "tap Save", "back", "back");
             string output = h.Phone(Offline.Concat(new[] { "tap Service Users", "pick cbClients Ann Smith", "show", "tap Care Notes",
                 "tap Notes", "show", "back", "tap Medication", "show", "back", "tap Risk Assessments", "show", "back",
                 "tap Life Story", "show", "back", "tap Body Map", "show" }).ToArray());
             Assert.DoesNotContain("CRASH", output);
             Assert.DoesNotContain("Communications Problem", output);
             Assert.Contains("Allergic to penicillin.", Harness.After(output, "pick cbClients Ann Smith"));
+            Assert.Contains("Room : 7, Beech Wing", Harness.After(output, "pick cbClients Ann Smith"));
             Assert.Contains("Picker cbEvaluations = \"Daily Notes\"", Harness.After(output, "tap Notes"));
             Assert.Contains("Picker cbMedications = \"Metformin 500mg\"", Harness.After(output, "tap Medication"));
             Assert.Contains("row \"Falls\"", Harness.After(output, "tap Risk Assessments"));
             Assert.Contains("row \"Early Life\"", Harness.After(output, "tap Life Story"));
             Assert.Contains("#66FF0000", Harness.After(output, "tap Body Map"));
+        }
+
+        [Fact]
+        public void CareNoteSavedOfflineThroughItsCommentPageReturnsToTheCarePageStoredOnce()
+        {
+            using var h = new Harness();
+            h.StartServer();
+            Synchronise(h);
+            string output = h.Phone(Offline.Concat(new[] { "tap Service Users", "pick cbClients Ann Smith", "tap Care Notes", "tap Notes",
+                "tap btnSave", "type tbComment Slept well", "tap Save", "show" }).ToArray());
+            Assert.Contains("ALERT \"Send Failure\"", output);
+            Assert.Contains("== Care Page ==", Harness.After(output, "show"));
+            Assert.Contains("Label \"1 offline records to be downloaded\"", h.Phone("show"));
         }
 
         [Fact]

@@ -71,6 +71,7 @@ namespace CareLogger.Tests
             Assert.Contains("DatePicker = 2026-11-30", left);
             Assert.Contains("Picker = \"Hospital\" (3 items)", left);
             Assert.Contains("Image img \"(picture)\"", Harness.Shows(output)[5]);
+            Assert.Contains("Contact 1 : Mary Brown 0700 900123", Harness.Shows(output)[5]);
         }
 
         [Fact]
