@@ -82,11 +82,7 @@ namespace Care_Logger.Views
             TimeOccurred.Time = now - now.Date;
 
 
-            string szSQL = "select NotificationSigningDate, NotificationSigningStaffName, NotificationSigningStaffGrade, DOC_ID from template_60111 where NotificationSigningRefId=" + IncidentDetails.m_nID.ToString() + " order by NotificationSigningDate ";
-            App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60111&szSQL=" + App.Encrypt(szSQL),
-                           new Func<string, bool>(HandleReturn),
-                           new Func<FailData, bool>(HandleFail), true, null, IncidentDetails.m_bOffline);
-            szSQL = "select DOC_ID, CARERSSurname, CARERSFirstName from template_1006 where CARERSFormerResident=0 and DOC_ID>0 order by CARERSSurname, CARERSFirstName ";
+            string szSQL = "select DOC_ID, CARERSSurname, CARERSFirstName from template_1006 where CARERSFormerResident=0 and DOC_ID>0 order by CARERSSurname, CARERSFirstName ";
             App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=1006&szSQL=" + App.Encrypt(szSQL),
                           new Func<string, bool>(HandleReturn1006),
                           new Func<FailData, bool>(HandleFail), true, null, IncidentDetails.m_bOffline);
@@ -336,6 +332,11 @@ namespace Care_Logger.Views
                 FillStatutoryNotificationsXRef(szStatutoryNotifications);
              
             }
+            // The signatures' notifications are named from this list, so they are asked for after it.
+            string szSQL = "select NotificationSigningDate, NotificationSigningStaffName, NotificationSigningStaffGrade, DOC_ID from template_60111 where NotificationSigningRefId=" + IncidentDetails.m_nID.ToString() + " order by NotificationSigningDate ";
+            App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60111&szSQL=" + App.Encrypt(szSQL),
+                           new Func<string, bool>(HandleReturn),
+                           new Func<FailData, bool>(HandleFail), true, null, IncidentDetails.m_bOffline);
             return true;
         }
 
