@@ -47,15 +47,15 @@ public static partial class Functions
         {
             lines.Add(["Doctor : " + doctor]);
         }
-        lines.AddRange(r.Db.Rows("select text from client_notes where client_id = @p0 and kind = 'general' order by line", id));
+        lines.AddRange(NoteLines(r, "general"));
         return Reply.Rows(lines);
     }
 
     // The service user's medical notes, one line per row.
-    public static string WindowsCEMedical(Req r) => Notes(r, "medical");
+    public static string WindowsCEMedical(Req r) => Reply.Rows(NoteLines(r, "medical"));
 
-    static string Notes(Req r, string kind) =>
-        Reply.Rows(r.Db.Rows("select text from client_notes where client_id = @p0 and kind = @p1 order by line", r.Int("nID"), kind));
+    static List<string[]> NoteLines(Req r, string kind) =>
+        r.Db.Rows("select text from client_notes where client_id = @p0 and kind = @p1 order by line", r.Int("nID"), kind);
 
     // The service user's photo: [0] file name, [1] the image bytes as UPPERCASE hex; ∅ for none.
     public static string WindowsCEClientImageFile(Req r) =>
