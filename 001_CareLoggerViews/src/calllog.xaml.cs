@@ -69,7 +69,7 @@ namespace Care_Logger.Views
                 {
                     sz = "1";
                 }
-                App.mp.CallServerFunctionRetryOff(this, "MultiInsertCallLog?client=" + App.Encrypt(szClientRows[cbClients.SelectedIndex][0]) + "&clientid=" + App.Encrypt(szClientRows[cbClients.SelectedIndex][1]) + "&staff=" + App.Encrypt(szEmpRows[cbEmployees.SelectedIndex][0]) + "&staffid=" + App.Encrypt(szEmpRows[cbEmployees.SelectedIndex][1]) + "&dtOccurred=" + App.Encrypt(dtDate) + "&dtLogged=" + App.Encrypt(logDate) + "&note=" + App.Encrypt(tbNotes.Text) + "&actioned=" + App.Encrypt(sz) + "&user=" + App.Encrypt(App.mp.m_szLastUser) + "&type=" + App.Encrypt(szTypeRows[cbType.SelectedIndex][0]), HandleSave, App.mp.HandleSendFail, true, "SavedRecord", carepage.m_bOffline);
+                App.mp.CallServerFunctionRetryOff(this, "MultiInsertCallLog?client=" + App.Encrypt(szClientRows[cbClients.SelectedIndex][0]) + "&clientid=" + App.Encrypt(szClientRows[cbClients.SelectedIndex][1]) + "&staff=" + App.Encrypt(szEmpRows[cbEmployees.SelectedIndex][0]) + "&staffid=" + App.Encrypt(szEmpRows[cbEmployees.SelectedIndex][1]) + "&dtOccurred=" + App.Encrypt(dtDate) + "&dtLogged=" + App.Encrypt(logDate) + "&note=" + App.Encrypt(tbNotes.Text) + "&actioned=" + App.Encrypt(sz) + "&user=" + App.Encrypt(App.mp.m_szLastUser) + "&type=" + App.Encrypt(szTypeRows[cbType.SelectedIndex][0]), HandleSave, App.mp.HandleSendFail, true, "SavedRecord", false);
             }
         }   
 

@@ -30,11 +30,11 @@ namespace Care_Logger.Views
             tbPassword.Completed += (sender, e) =>
             {
                 App.szAreaRows = new List<string>();
-                App.mp.CallServerFunctionRetryOff(this, "GetVersion", HandleVer, HandleFail, true, "Version", m_bOffline);
-
                 tbName.IsEnabled = false;
                 tbPassword.IsEnabled = false;
                 btnLogin.IsEnabled = false;
+
+                App.mp.CallServerFunctionRetryOff(this, "GetVersion", HandleVer, HandleFail, true, "Version", m_bOffline);
             };
         }
         public void BrandPage()

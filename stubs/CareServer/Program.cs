@@ -18,6 +18,23 @@ if (!File.Exists(dbPath))
 string connection = Sql.ConnectionString(dbPath);
 
 var app = builder.Build();
+// Through the phone's proxy every request reaches this server, whatever host it names. As on a network,
+// only this server's hosts answer: the care server's functions at its own address (--urls), the
+// registration service at the host compiled into the app (import.xaml.cs). Any other host is
+// unreachable, which a proxy answers with 502 Bad Gateway and the app takes as a failed call.
+app.Use((context, next) =>
+{
+    string host = context.Request.Host.Value;
+    bool served = context.Request.Path.StartsWithSegments("/RegistrationService")
+        ? string.Equals(host, "ftp1.sytavan.example", StringComparison.OrdinalIgnoreCase)
+        : app.Urls.Any(url => string.Equals(new Uri(url).Authority, host, StringComparison.OrdinalIgnoreCase));
+    if (served)
+    {
+        return next(context);
+    }
+    context.Response.StatusCode = StatusCodes.Status502BadGateway;
+    return Task.CompletedTask;
+});
 // Requests sent through a proxy arrive in absolute form (POST http://host/path): Kestrel routes them by path.
 app.MapPost("/GPSService/Service1.asmx/{function}",
     (HttpContext context, string function) => Dispatcher.Handle(context, typeof(Functions), function, connection));

@@ -24,16 +24,28 @@ namespace Plugin.Media
 
         public Task<bool> Initialize() => Task.FromResult(true);
 
-        /// <summary>Stores the camera's image as options.Directory/options.Name and returns it; null without a camera.</summary>
+        /// <summary>Stores the camera's image as a new file, options.Directory/options.Name or, where that is
+        /// taken, a numbered name beside it (never over an existing photo), and returns it; null without a camera.</summary>
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
         {
             if (!IsCameraAvailable)
                 return Task.FromResult<MediaFile>(null);
             string folder = Path.Combine(Path.GetTempPath(), options.Directory ?? "");
             Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, options.Name ?? Guid.NewGuid() + ".jpg");
-            File.Copy(CameraImage, path, true);
-            return Task.FromResult(new MediaFile(path));
+            string name = options.Name ?? Guid.NewGuid() + ".jpg";
+            string path = Path.Combine(folder, name);
+            for (int i = 1; ; i++)
+            {
+                try
+                {
+                    File.Copy(CameraImage, path);
+                    return Task.FromResult(new MediaFile(path));
+                }
+                catch (IOException) when (File.Exists(path))
+                {
+                    path = Path.Combine(folder, Path.GetFileNameWithoutExtension(name) + "_" + i + Path.GetExtension(name));
+                }
+            }
         }
     }
 }

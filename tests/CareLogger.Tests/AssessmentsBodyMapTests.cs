@@ -21,7 +21,7 @@ namespace CareLogger.Tests
             return db;
         }
 
-        static string Sql(Harness h, string sql)
+        internal static string Sql(Harness h, string sql)
         {
             using var db = Db(h);
             using var command = db.CreateCommand();

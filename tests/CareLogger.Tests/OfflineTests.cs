@@ -19,18 +19,37 @@ namespace CareLogger.Tests
             h.StartServer();
             Assert.Contains("ALERT \"Synchronisation\": \"Synchronisation Complete\" [OK]", Synchronise(h));
 
+            // Once off-line, Enter in the password box tries again off-line.
             string output = h.Phone("tap Log In", "type tbName carol", "type tbPassword nope", "tap Login Off-line", "answer OK", "show",
-                "type tbPassword carol123", "tap Login Off-line", "answer OK", "show");
+                "type tbPassword nope2", "enter tbPassword", "show", "type tbPassword carol123", "enter tbPassword", "show");
             Assert.Contains("ALERT \"Password Authority\"", output);
-            string wrong = Harness.Shows(output)[0];
-            Assert.Contains("== Login ==", wrong);
-            Assert.DoesNotContain("(disabled)", wrong);
+            foreach (string wrong in Harness.Shows(output).Take(2))
+            {
+                Assert.Contains("== Login ==", wrong);
+                Assert.DoesNotContain("(disabled)", wrong);
+            }
 
-            string menu = Harness.Shows(output)[1];
+            string menu = Harness.Shows(output)[2];
             Assert.Contains("OFFLINE MODE Last Sync:", menu);
             Assert.Contains("Button \"Areas\" (disabled)", menu);
             Assert.Contains("Button \"Messages\" (disabled)", menu);
             Assert.Contains("Button \"Service Users\"\n", menu);
+        }
+
+        [Fact]
+        public void MessageAndCallLogAfterAnOfflineThenAnOnlineLogInAreSentAtOnce()
+        {
+            using var h = new Harness();
+            h.StartServer();
+            Synchronise(h);
+            string output = h.Phone(Offline.Concat(new[] { "tap Service Users", "pick cbClients Ann Smith", "tap Care Notes", "back", "back",
+                "tap Log Out", "tap Log In", "type tbPassword carol123", "enter tbPassword", "tap Messages", "tap Write Message",
+                "pick cbRecipient Patel, Sam", "type Notes Please restock gloves", "tap Send", "show", "back", "tap Call Log",
+                "pick cbClients Cathy Green", "pick cbEmployees Hughes, Tom", "pick cbType Complaint", "tap Save" }).ToArray());
+            Assert.DoesNotContain("Send Failure", output);
+            Assert.Contains("Label \"Please restock gloves\"", Harness.After(output, "show"));
+            Assert.Contains("ALERT \"Call Log\": \"Entry Saved Successfully\" [OK]", output);
+            Assert.Contains("Label \"No records to be downloaded\"", h.Phone("show"));
         }
 
         [Fact]

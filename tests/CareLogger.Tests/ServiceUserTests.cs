@@ -59,7 +59,10 @@ namespace CareLogger.Tests
             h.StartServer();
             string photo = Path.Combine(Path.GetDirectoryName(h.PhoneData), "photo.png");
             File.WriteAllBytes(photo, Convert.FromHexString("89504E470D0A1A0A0000000D4948445200000001000000010802000000907753DE0000000C4944415478DA63F8CFC000000301010018DD8DB00000000049454E44AE426082"));
+            string second = Path.Combine(Path.GetDirectoryName(h.PhoneData), "second.jpg");
+            File.WriteAllBytes(second, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
             string output = Run(h, "pick cbClients Bill Brown", "tap Edit Service User", "tap Picture", $"camera {photo}", "tap Photo", "tap Save",
+                "tap Picture", $"camera {second}", "tap Photo", "tap Save",
                 "tap Contact 1", "show", "type 1 Mary Brown", "type 3 0700 900123", "tap Save", "tap Contact 1", "show", "back",
                 "tap Leaving", "show", "tap 1", "show", "pick 2 2026-11-30", "pick 3 Hospital", "tap Save", "tap Leaving", "show",
                 "back", "back", "pick cbClients Ann Smith", "pick cbClients Bill Brown", "show");
@@ -72,6 +75,7 @@ namespace CareLogger.Tests
             Assert.Contains("Picker = \"Hospital\" (3 items)", left);
             Assert.Contains("Image img \"(picture)\"", Harness.Shows(output)[5]);
             Assert.Contains("Contact 1 : Mary Brown 0700 900123", Harness.Shows(output)[5]);
+            Assert.Equal("FFD8FFD9", AssessmentsBodyMapTests.Sql(h, "select hex(image) from client_photos where client_id = 2"));
         }
 
         [Fact]
