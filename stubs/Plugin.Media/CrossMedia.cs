@@ -34,18 +34,10 @@ namespace Plugin.Media
             Directory.CreateDirectory(folder);
             string name = options.Name ?? Guid.NewGuid() + ".jpg";
             string path = Path.Combine(folder, name);
-            for (int i = 1; ; i++)
-            {
-                try
-                {
-                    File.Copy(CameraImage, path);
-                    return Task.FromResult(new MediaFile(path));
-                }
-                catch (IOException) when (File.Exists(path))
-                {
-                    path = Path.Combine(folder, Path.GetFileNameWithoutExtension(name) + "_" + i + Path.GetExtension(name));
-                }
-            }
+            for (int i = 1; File.Exists(path); i++)
+                path = Path.Combine(folder, Path.GetFileNameWithoutExtension(name) + "_" + i + Path.GetExtension(name));
+            File.Copy(CameraImage, path);
+            return Task.FromResult(new MediaFile(path));
         }
     }
 }
