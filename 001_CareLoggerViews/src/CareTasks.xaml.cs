@@ -52,6 +52,7 @@ namespace Care_Logger.Views
 		private class AreaDisplay
 		{
 			public string Description {get;set;}
+			public int Row {get;set;}
 		}
 
 
@@ -120,6 +121,7 @@ namespace Care_Logger.Views
 						AreaDisplay ad = new AreaDisplay();
 
 						ad.Description = szRows[iLoop][0];
+						ad.Row = iLoop;
 
 						// In a .NET custom format, "/" is replaced by the current culture's date
 						// separator, so this text can differ from culture to culture.
@@ -173,9 +175,10 @@ namespace Care_Logger.Views
 
 		private void cbToday_ItemTapped(object sender, ItemTappedEventArgs e)
 		{
-			// Each row used here must have at least nine columns, since columns 1, 4, 5 and 8 are
-			// read from it.
-			Navigation.PushAsync(new CareTaskAction(m_szID, m_szSite, m_bOffline, szRows[e.ItemIndex][1], szRows[e.ItemIndex][4], szRows[e.ItemIndex][5], szRows[e.ItemIndex][8]));
+			// The tapped entry keeps the index of its reply row. Each row used here must have at
+			// least nine columns, since columns 1, 4, 5 and 8 are read from it.
+			int nRow = ((AreaDisplay)e.Item).Row;
+			Navigation.PushAsync(new CareTaskAction(m_szID, m_szSite, m_bOffline, szRows[nRow][1], szRows[nRow][4], szRows[nRow][5], szRows[nRow][8]));
 			return;
 		}
 	}

@@ -303,9 +303,9 @@ namespace Care_Logger.Views
                             combo.Margin = new Thickness(2);
                             combo.HorizontalOptions = LayoutOptions.Start;
                             combo.VerticalOptions = LayoutOptions.FillAndExpand;
-                            // The picker shows hh:mm, but Save_Tapped stores the time as hh:mm:ss.
+                            // The picker shows HH:mm, but Save_Tapped stores the time as hh:mm:ss.
                             // Text that fails to parse falls back to 00:00.
-                            combo.Format = "hh:mm";
+                            combo.Format = "HH:mm";
                             try
                             {
                                 TimeSpan dt = TimeSpan.Parse(o.Names[index]);
@@ -351,13 +351,13 @@ namespace Care_Logger.Views
                             combo1.Margin = new Thickness(2);
                             combo1.HorizontalOptions = LayoutOptions.Start;
                             combo1.VerticalOptions = LayoutOptions.FillAndExpand;
-                            combo1.Format = "hh:mm";
+                            combo1.Format = "HH:mm";
                             combo1.ID = "ct2";
-                            // The whole stored text is parsed again here as a TimeSpan. When it
-                            // doesn't parse, the time falls back to 00:00.
+                            // The time of day is taken from the whole stored text. When it doesn't
+                            // parse, the time falls back to 00:00.
                             try
                             {
-                                TimeSpan dt = TimeSpan.Parse(o.Names[index]);
+                                TimeSpan dt = DateTime.Parse(o.Names[index]).TimeOfDay;
                                 combo1.Time = dt;
                             }
                             catch
@@ -707,7 +707,8 @@ namespace Care_Logger.Views
                 Name = "expense.jpg"
             });
 
-            ci.mf = file;
+            // A cancelled camera returns null and keeps the photo taken before.
+            ci.mf = file ?? ci.mf;
 
             if (img.mf == null)
                 return;
@@ -1031,7 +1032,8 @@ namespace Care_Logger.Views
                             else if (ct.Type == "Image")
                             {
                                 // Falls back to the bytes loaded with the record. A photo taken on
-                                // this page replaces them and its file is disposed once copied.
+                                // this page replaces them, for this save and the next, and its file
+                                // is disposed once copied.
                                 byte[] bts = ((MyImage)ct.obj).bts;
 
                                 if (((MyImage)ct.obj).mf != null)
@@ -1039,11 +1041,13 @@ namespace Care_Logger.Views
                                     using (var memoryStream = new MemoryStream())
                                     {
                                         if (((MyImage)ct.obj).mf != null)
-                                            ((MyImage)ct.obj).mf.GetStream().CopyTo(memoryStream);
+                                            using (var stream = ((MyImage)ct.obj).mf.GetStream())
+                                                stream.CopyTo(memoryStream);
 
                                         ((MyImage)ct.obj).mf.Dispose();
+                                        ((MyImage)ct.obj).mf = null;
 
-                                        bts = memoryStream.ToArray();
+                                        bts = ((MyImage)ct.obj).bts = memoryStream.ToArray();
                                     }
                                 }
                                 // The image is sent Base64-encoded and then run through

@@ -330,8 +330,8 @@ namespace Care_Logger.Views
             // Each record is the marker ":::60118szSQL=" followed by the encrypted key/value text.
             // For ID 12, the text before encryption is
             // "IncidentInformXRefRefId:::12;;;IncidentInformXRefNameId:::%%%;;;". Nothing is
-            // written when no one is selected.
-            foreach (ClientDisplay s in cbOtherStaff.ItemsSource)
+            // written when no one is selected, or when the list never loaded.
+            foreach (ClientDisplay s in cbOtherStaff.ItemsSource ?? new ObservableCollection<ClientDisplay>())
             {
                 if (s.ID > 0)
                 {

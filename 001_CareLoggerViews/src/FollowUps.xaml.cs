@@ -184,6 +184,8 @@ namespace Care_Logger.Views
                 eo.hHtml = HtmlBody1;
                 alHtml.Add(eo);
             }
+            // The shown list goes back to its own order.
+            areas.Reverse();
             foreach (Witness w in wt)
             {
                 String HtmlBody1 = "";

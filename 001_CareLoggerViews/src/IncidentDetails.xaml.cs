@@ -713,7 +713,7 @@ namespace Care_Logger.Views
         public static void AddIncidentAttachment ( ref EmailQueue emq )
         {
             emq.AttachmentContents = "\"Date of Incident\",\"Time of Incident\",\"ID\",\"Month\",\"Service User\",\"Blank Column\",\"Blank Column\",\"Reporting Staff\",\"Blank Column\",\"Blank Column\",\"Factual Description of Events\"\r\n";
-            emq.AttachmentContents += "\"" + Details.m_Details.GetDateOnly() + "\",\"" + Details.m_Details.GetTimeOnly() + "\",\"%%%\",\"" + Details.m_Details.GetMonthOnly() + "\",\"" + Incidents.m_Name + "\",\"\",\"\",\"" + Details.m_Details.GetStaffName() + "\",\"\",\"\",\"" + Description.m_Description.GetDescription() + "\"\r\n";
+            emq.AttachmentContents += "\"" + Details.m_Details.GetDateOnly() + "\",\"" + Details.m_Details.GetTimeOnly() + "\",\"%%%\",\"" + Details.m_Details.GetMonthOnly() + "\",\"" + Incidents.m_Name + "\",\"\",\"\",\"" + Details.m_Details.GetStaffName() + "\",\"\",\"\",\"" + Description.m_Description.GetDescription().Replace("\"", "\"\"") + "\"\r\n";
         }
 
 
@@ -726,7 +726,7 @@ namespace Care_Logger.Views
             szWitness = Details.m_Details.GetWitnesses(m_nID);
 
             bool bFound = false;
-            foreach (string[] szRow in szSettings)
+            foreach (string[] szRow in szSettings ?? new string[0][])
             {
                 if (szRow[0].Length == 0)
                 {
@@ -829,7 +829,7 @@ namespace Care_Logger.Views
             szWitness = Details.m_Details.GetWitnesses(m_nID);
 
             bool bFound = false;
-            foreach (string[] szRow in szSettings)
+            foreach (string[] szRow in szSettings ?? new string[0][])
             {
                 if (szRow[0].Length == 0)
                 {

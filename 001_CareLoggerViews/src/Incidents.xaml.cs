@@ -112,7 +112,7 @@ public void BrandPage()
 
 		public void AddIncident(string name, int ID, string date)
 		 {
-			ObservableCollection<IncidentDisplay> listItems = (ObservableCollection<IncidentDisplay>)cbIncidents.ItemsSource;
+			ObservableCollection<IncidentDisplay> listItems = (ObservableCollection<IncidentDisplay>)cbIncidents.ItemsSource ?? new ObservableCollection<IncidentDisplay>();
 			IncidentDisplay item = new IncidentDisplay();
 
 			item.Staff = name;

@@ -266,9 +266,8 @@ namespace Care_Logger.Views
         {
             string szOfflineData = "";
 
-            // The cast assumes FillIncidentServiceUser has already set ItemsSource; if it never
-            // ran, or ran with a null szFull, ItemsSource is null and the loop throws.
-            foreach (ClientDisplay Stock in (ObservableCollection<ClientDisplay>)cbInjuredPerson.ItemsSource)
+            // If FillIncidentServiceUser never set ItemsSource, there is nothing to write.
+            foreach (ClientDisplay Stock in (ObservableCollection<ClientDisplay>)cbInjuredPerson.ItemsSource ?? new ObservableCollection<ClientDisplay>())
             {
                 // Entries with ID -1 are the "<No selection>" entries and produce no record; only
                 // IDs above zero are written.
@@ -287,7 +286,7 @@ namespace Care_Logger.Views
                     szOfflineData += ":::60094szSQL=" + App.Encrypt(szSQL);
                 }
             }
-            foreach (ClientDisplay Stock in (ObservableCollection<ClientDisplay>)cbStaffInjured.ItemsSource)
+            foreach (ClientDisplay Stock in (ObservableCollection<ClientDisplay>)cbStaffInjured.ItemsSource ?? new ObservableCollection<ClientDisplay>())
             {
                 if (Stock.ID > 0)
                 {

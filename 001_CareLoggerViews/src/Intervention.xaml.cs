@@ -273,7 +273,7 @@ namespace Care_Logger.Views
             String szRetVal;
             szRetVal = "";
 
-            ObservableCollection<ClientDisplay> szToCheckMethod15 = (ObservableCollection<ClientDisplay>)((cbTechniquesEmployed) as ItemsView<Cell>).ItemsSource;
+            ObservableCollection<ClientDisplay> szToCheckMethod15 = (ObservableCollection<ClientDisplay>)((cbTechniquesEmployed) as ItemsView<Cell>).ItemsSource ?? new ObservableCollection<ClientDisplay>();
             // Only real selections are sent. The placeholder has ID -1, so the ID > 0 test skips
             // it, and an empty selection yields an empty string.
             foreach (ClientDisplay t in szToCheckMethod15)

@@ -458,9 +458,8 @@ namespace Care_Logger.Views
             private void ScoreText_SelectedIndexChanged(object sender, EventArgs e)
             {
                 MyPicker p = (MyPicker)sender;
-                // SelectedIndex is -1 when the selection is cleared. This check does not exclude
-                // -1, so clr[-1] would throw.
-                if (p.SelectedIndex < p.Items.Count)
+                // SelectedIndex is -1 when the selection is cleared, and then there is no colour.
+                if (p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count)
                 {
                     p.TextColor = p.clr[p.SelectedIndex];
                 }
@@ -556,7 +555,7 @@ namespace Care_Logger.Views
             private void ScoreText_SelectedIndexChanged(object sender, EventArgs e)
             {
                 MyPicker p = (MyPicker)sender;
-                if (p.SelectedIndex < p.Items.Count)
+                if (p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count)
                 {
                     p.TextColor = p.clr[p.SelectedIndex];
                 }

@@ -57,7 +57,7 @@ namespace Care_Logger.Views
 			{
 				szClientRows = App.mp.getReturnedRows (szIn);
 				if (m_risk == 0)
-                    App.mp.CallServerFunctionRetryOff(this, "AndroidRAAssessments?nID=" + m_szID + "&szProblem=" + m_szProblem, HandleReturnAssessment, HandleFail, true, "AssessmentWords" + m_szID+":::"+m_szProblem, m_bOffline);
+                    App.mp.CallServerFunctionRetryOff(this, "AndroidRAAssessments?nID=" + m_szID + "&szProblem=" + System.Uri.EscapeDataString(m_szProblem), HandleReturnAssessment, HandleFail, true, "AssessmentWords" + m_szID+":::"+m_szProblem, m_bOffline);
 				else
 				{
 					// szRows must already be set, because this handler only runs after

@@ -345,7 +345,7 @@ namespace Care_Logger.Views
         {
 
             string szRep = "";
-            foreach (ClientDisplay check in (ObservableCollection<ClientDisplay>)cbStatutoryNotifications.ItemsSource)
+            foreach (ClientDisplay check in (ObservableCollection<ClientDisplay>)cbStatutoryNotifications.ItemsSource ?? new ObservableCollection<ClientDisplay>())
             {
                 if (check.ID > 0)
                 {
@@ -423,7 +423,7 @@ namespace Care_Logger.Views
             DateOccurred.Date = now;
             TimeOccurred.Time = now - now.Date;
             cbName.Items.Clear();
-            foreach (string[] szRow in szEmployeeDetails)
+            foreach (string[] szRow in szEmployeeDetails ?? new string[0][])
             {
                 string szName = szRow[1] + ", " + szRow[2];
                 cbName.Items.Add(szName);

@@ -146,6 +146,8 @@ namespace Care_Logger.Views
                 order.hHtml = emHtml1;
                 emOrder.Add(order);
             }
+            // The shown list goes back to its own order.
+            areas.Reverse();
             foreach (FollowUp areaD in fu)
             {
                 string emHtml1 = "";
@@ -314,7 +316,7 @@ namespace Care_Logger.Views
             TimeSpan t = dtCurrent - dtCurrent.Date;
             TimeOccurred.Time = t;
             cbName.Items.Clear();
-            foreach (string[] s in szEmployeeDetails)
+            foreach (string[] s in szEmployeeDetails ?? new string[0][])
             {
                 string szNo = s[1] + ", " + s[2];
                 cbName.Items.Add(szNo);

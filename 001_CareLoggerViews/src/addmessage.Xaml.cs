@@ -77,7 +77,7 @@ namespace Care_Logger.Views
                 {
                     if (cbRecipient.SelectedIndex > 0)
                     {
-                        App.mp.CallServerFunctionRetryOff(this, "AndroidSendMessage?nID=" + m_szID + "&szSender=" + App.Encrypt(m_szName) + "&nRecipientID=" + szEmployeeDetails[cbRecipient.SelectedIndex - 1][0] + "&szRecipient=" + App.Encrypt(cbRecipient.Items[cbRecipient.SelectedIndex]) + "&szType=" + App.Encrypt(cbType.Items[cbType.SelectedIndex]) + "&szNotes=" + App.Encrypt(Notes.Text) + "&dtFrom=" + HolidayFrom.Date.ToString("yyyy-MM-dd HH:mm:ss") + "&dtTo=" + HolidayTo.Date.ToString("yyyy-MM-dd HH:mm:ss") + "&TimeLogged=" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), HandleReturn, HandleSendFail, true, "SavedRecord", false);
+                        App.mp.CallServerFunctionRetryOff(this, "AndroidSendMessage?nID=" + m_szID + "&szSender=" + App.Encrypt(m_szName) + "&nRecipientID=" + szEmployeeDetails.First(x => x[1] + ", " + x[2] == cbRecipient.Items[cbRecipient.SelectedIndex])[0] + "&szRecipient=" + App.Encrypt(cbRecipient.Items[cbRecipient.SelectedIndex]) + "&szType=" + App.Encrypt(cbType.Items[cbType.SelectedIndex]) + "&szNotes=" + App.Encrypt(Notes.Text) + "&dtFrom=" + HolidayFrom.Date.ToString("yyyy-MM-dd HH:mm:ss") + "&dtTo=" + HolidayTo.Date.ToString("yyyy-MM-dd HH:mm:ss") + "&TimeLogged=" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), HandleReturn, HandleSendFail, true, "SavedRecord", false);
                     }
                     else
                         DisplayAlert("Problem sending message", "Please select an employee", "Close");

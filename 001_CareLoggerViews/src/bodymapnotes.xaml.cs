@@ -217,7 +217,8 @@ namespace Care_Logger.Views
 
         /// <summary>
         /// The failed call is added to App.fds and saved before the page closes, so it can be
-        /// resent later from the home page.
+        /// resent later from the home page. One failure comes for each note saved; only the first
+        /// closes the page.
         /// </summary>
         public bool HandleSendFail(FailData fd)
         {
@@ -225,7 +226,9 @@ namespace Care_Logger.Views
             App.mp.SaveFailData();
             main.ip.DisplayAlert("Send Failure", "Record will be saved. When you have a reliable signal press 'Send stored data' on the home page", "OK");
             main.ip.WriteMessage(0);
-            Navigation.PopAsync();
+            if (!m_bClosed)
+                Navigation.PopAsync();
+            m_bClosed = true;
 
             return true;
         }
@@ -242,7 +245,8 @@ namespace Care_Logger.Views
             {
                 if (file != null)
                 {
-                    file.GetStream().CopyTo(memoryStream);
+                    using (var stream = file.GetStream())
+                        stream.CopyTo(memoryStream);
                     file.Dispose();
                     file = null;
                     bOut = memoryStream.ToArray();
@@ -256,7 +260,7 @@ namespace Care_Logger.Views
             foreach (NoteItem ni in lNI)
             {
                 string szOut = "";
-                if (ni.edt.Text != null && ni.edt.Text != "")
+                if (ni.edt != null && ni.edt.Text != null && ni.edt.Text != "")
                 {
                     DateTime dt = DateTime.Now;
                     // Record format is text:::user:::timestamp;;; with the timestamp in yyyy-MM-dd
@@ -269,8 +273,7 @@ namespace Care_Logger.Views
                     szURLString = "AndroidBodyMapSaveComments2?nID=" + ni.getNoteId().ToString() + "&szComments=" + App.Encrypt(szOut) + "&szPhoto=" + App.Encrypt(System.Convert.ToBase64String(bOut));
 
                 // A note is sent when it has a comment, or when any photo was taken, even if its
-                // own text is empty. Every successful reply pops the page, so several sends can
-                // mean several pops.
+                // own text is empty. Only the first reply closes the page.
                 if (szOut.Length > 0 || bOut.Length != 0)
                 {
                     App.mp.CallServerFunctionRetryOff(this, szURLString, (res) => HandleSaveComment(res), (fail) => HandleSendFail(fail), true, "SavedRecord", carepage.m_bOffline);

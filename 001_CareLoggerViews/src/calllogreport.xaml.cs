@@ -74,7 +74,7 @@ namespace Care_Logger.Views
 
 		    String szReportDetails = DateFrom.Date.ToString("dd-MM-yyyy") + " - " + DateTo.Date.ToString("dd-MM-yyyy");
 
-		    String szLabels = cbArea.Items[cbArea.SelectedIndex] + " : " + cbClient.Items[cbClient.SelectedIndex] + " : " + cbEmp.Items[cbEmp.SelectedIndex];
+		    String szLabels = cbArea.Items[cbArea.SelectedIndex] + " : " + (cbClient.SelectedIndex > 0 ? cbClient.Items[cbClient.SelectedIndex] : "All Clients") + " : " + (cbEmp.SelectedIndex > 0 ? cbEmp.Items[cbEmp.SelectedIndex] : "All Staff");
 
 				
 			this.Navigation.PushAsync(new calllogreportpage(szAreas, DateFrom.Date.ToString("yyyy-MM-dd 00:00:00"), DateTo.Date.ToString("yyyy-MM-dd 23:59:59"), szEmpId, szClientId, szReportDetails, szLabels));

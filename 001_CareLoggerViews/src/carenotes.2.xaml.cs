@@ -158,6 +158,9 @@ namespace Care_Logger.Views
 
         public Boolean Save(String szComments)
         {
+            // Without an evaluation chosen there is nothing to save.
+            if (szEvaluationsRows == null || cbEvaluations.SelectedIndex < 0)
+                return false;
             String arr = "";
             foreach (insp iss in items)
             {
@@ -722,7 +725,8 @@ namespace Care_Logger.Views
             String sp = "";
             
             // Each '/' in the evaluation name is replaced by '_' before the name is used as the
-            // szProblem value and in the stored-call key for the care plan request.
+            // szProblem value (escaped for the query string) and in the stored-call key for the
+            // care plan request.
             for (int ii = 0; ii < this.szEvaluationsRows[cbEvaluations.SelectedIndex][0].Length; ii++)
             {
                 if (szEvaluationsRows[cbEvaluations.SelectedIndex][0][ii] == '/')
@@ -735,7 +739,7 @@ namespace Care_Logger.Views
                 }
             }
             
-            App.mp.CallServerFunctionRetryOff(this, "AndroidCarePlans?nID=" + m_szID + "&szProblem=" + sp, new Func<String, bool>(HandlePlan), new Func<FailData, bool>(HandleFail), true, "CarePlan" + m_szID + ":::" + sp, m_bOffline);
+            App.mp.CallServerFunctionRetryOff(this, "AndroidCarePlans?nID=" + m_szID + "&szProblem=" + Uri.EscapeDataString(sp), new Func<String, bool>(HandlePlan), new Func<FailData, bool>(HandleFail), true, "CarePlan" + m_szID + ":::" + sp, m_bOffline);
             // init becomes true only after the form is built, which marks later dropdown changes
             // as made by the user.
             init = true;

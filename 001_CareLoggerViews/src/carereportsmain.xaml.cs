@@ -192,22 +192,22 @@ namespace Care_Logger.Views
                     {
                         if (vals[0].Length > 1)
                         {
-                            // Only the part after the last backslash is kept as the local file
-                            // name; a name with no backslash is reported as not found rather than
-                            // used as is.
+                            // Only the file name after the last backslash is kept as the local
+                            // file name, so the file stays in the app's folder; a name with no
+                            // backslash is reported as not found rather than used as is.
                             int i = vals[0][1].LastIndexOf("\\");
                             if (i >= 0)
                             {
                                 String fn = "";
-                                // iOS paths need a forward slash; other platforms here are joined
-                                // with a backslash.
+                                // iOS paths need a forward slash; other platforms take their own
+                                // separator.
                                 if (Device.RuntimePlatform == Device.iOS)
                                 {
-                                    fn = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/" + vals[0][1].Substring(i + 1, vals[0][1].Length - i - 1);
+                                    fn = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/" + Path.GetFileName(vals[0][1].Substring(i + 1, vals[0][1].Length - i - 1));
                                 }
                                 else
                                 {
-                                    fn = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\" + vals[0][1].Substring(i + 1, vals[0][1].Length - i - 1);
+                                    fn = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Path.GetFileName(vals[0][1].Substring(i + 1, vals[0][1].Length - i - 1)));
                                 }
                                 // The file is written before the launcher opens it, so an existing
                                 // file of the same name is overwritten each time.

@@ -66,6 +66,7 @@ namespace Care_Logger.Views
         public bool HandleFail()
         {
             DisplayAlert("Communications Problem", "Customer server not found", "Close");
+            tbID.IsEnabled = true;
 
             return true;
         }
@@ -102,13 +103,9 @@ namespace Care_Logger.Views
             App.mp.m_nProject = App.mp.Int32Parse(szProject);
             App.mp.m_nTimeOut = App.mp.Int32Parse(szTimeout);
 
-            App.mp.m_szPIN = szTimeout;
-
             Application.Current.Properties["IPAddress"]=App.mp.m_szServer;
             Application.Current.Properties["Project"] =  szProject;
             Application.Current.Properties["TimeOut"] =  szTimeout;
-
-            Application.Current.Properties["PIN"] = szTimeout;
 
             if (szName == "")
                 szName = "sytaVan Ltd";

@@ -66,7 +66,7 @@ namespace Care_Logger.Views
             }
             string szDecrypt = App.mp.Decrypt(dbPassword);
 
-            if (txtPassword.Length > 8 && txtPassword.Length <= szDecrypt.Length && txtPassword == szDecrypt.Substring(0, txtPassword.Length))
+            if (txtPassword.Length > 8 && txtPassword == szDecrypt.TrimEnd('\0'))
             {
                 return true;
             }
@@ -171,6 +171,9 @@ namespace Care_Logger.Views
         public Boolean HandleFail(FailData fd)
         {
             DisplayAlert("Communications Problem", "Server not found", "Close");
+            tbName.IsEnabled = true;
+            tbPassword.IsEnabled = true;
+            btnLogin.IsEnabled = true;
             return true;
         }
         public Boolean HandleReturn(string szIn)

@@ -100,19 +100,20 @@ namespace Care_Logger.Views
                     {
                         if (str[0].Length > 1)
                         {
-                            // Column 1 holds a path with backslash separators. Only the part after
-                            // the last backslash is kept as the local file name, so a name with no
-                            // backslash is reported as not found.
+                            // Column 1 holds a path with backslash separators. Only the file name
+                            // after the last backslash is kept as the local file name, so the file
+                            // stays in the app's folder; a name with no backslash is reported as not
+                            // found.
                             int x = str[0][1].LastIndexOf("\\");
                             if (x >= 0)
                             {
                                 String sz = "";
-                                // iOS paths use a forward slash. Every other platform here is
-                                // given a backslash separator.
+                                // iOS paths use a forward slash; every other platform takes its own
+                                // separator.
                                 if (Device.RuntimePlatform == Device.iOS)
-                                    sz = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/" + str[0][1].Substring(x + 1, str[0][1].Length - x - 1);
+                                    sz = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/" + System.IO.Path.GetFileName(str[0][1].Substring(x + 1, str[0][1].Length - x - 1));
                                 else
-                                    sz = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\" + str[0][1].Substring(x + 1, str[0][1].Length - x - 1);
+                                    sz = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), System.IO.Path.GetFileName(str[0][1].Substring(x + 1, str[0][1].Length - x - 1)));
                                 // Column 0 holds the file contents as a hex string. An existing
                                 // file of the same name is overwritten.
                                 System.IO.File.WriteAllBytes(sz, LoadImage(str[0][0]));
@@ -148,9 +149,9 @@ namespace Care_Logger.Views
         private void Bt_Clicked(object sender, EventArgs e)
         {
             MyButton bt = (MyButton)sender;
-            // The tag is the button text, added to the query string as it is. The offline flag
-            // from construction is passed through with each request.
-            App.mp.CallServerFunctionRetryOff(this, "PoliciesAndProcedures?desc=" + bt.szTag, HandleImage, HandleFail, true, "", m_bOffline);
+            // The tag is the button text, escaped for the query string. The offline flag from
+            // construction is passed through with each request.
+            App.mp.CallServerFunctionRetryOff(this, "PoliciesAndProcedures?desc=" + Uri.EscapeDataString(bt.szTag), HandleImage, HandleFail, true, "", m_bOffline);
         }
 
         public void BrandPage()

@@ -133,7 +133,7 @@ namespace Care_Logger.Views
                                 if (Device.RuntimePlatform == Device.iOS)
                                     szPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "/" + szFileName;
                                 else
-                                    szPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\" + szFileName;
+                                    szPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), szFileName);
 
                                 // Column 0 holds the file content as hex and column 1 holds its
                                 // server path. Any existing file with the same name is
@@ -178,9 +178,9 @@ namespace Care_Logger.Views
         {
             MyButton bt = (MyButton)sender;
 
-            // The description goes into the query string as it stands, and m_bOffline chooses
-            // between the server and offline storage.
-            App.mp.CallServerFunctionRetryOff(this, "RiskAssessmentAttachments?id=" + m_szID + "&desc=" + bt.szTag, HandleImage, HandleFail,true,"",m_bOffline);
+            // The description goes into the query string escaped, and m_bOffline chooses between
+            // the server and offline storage.
+            App.mp.CallServerFunctionRetryOff(this, "RiskAssessmentAttachments?id=" + m_szID + "&desc=" + Uri.EscapeDataString(bt.szTag), HandleImage, HandleFail,true,"",m_bOffline);
         }
 
         public void BrandPage()

@@ -10,6 +10,7 @@
 // Found by reflection: no list to edit. Unknown functions and exceptions are logged to stderr and
 // answered with the failure form ;;;;;; so the app never waits for good.
 using System.Collections.Concurrent;
+using System.Net;
 using System.Reflection;
 using System.Text;
 using Microsoft.Data.Sqlite;
@@ -57,7 +58,8 @@ public static class Dispatcher
         return Send(context, ";;;" + Reply.Fail + ";;;");
     }
 
-    // The app's body is not URL-encoded: split on '&', then each part on its first '='; values verbatim.
+    // The app's body: split on '&', then each part on its first '='; values URL-decoded, as a web
+    // service reads a form post (the app escapes free text such as names; the rest has no '%' or '+').
     public static Dictionary<string, string> ParseArgs(string body)
     {
         var args = new Dictionary<string, string>();
@@ -67,7 +69,7 @@ public static class Dispatcher
             string key = eq < 0 ? part : part[..eq];
             if (key != "")
             {
-                args.TryAdd(key, eq < 0 ? "" : part[(eq + 1)..]);
+                args.TryAdd(key, eq < 0 ? "" : WebUtility.UrlDecode(part[(eq + 1)..]));
             }
         }
         return args;

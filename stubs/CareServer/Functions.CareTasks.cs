@@ -3,14 +3,14 @@ namespace CareServer;
 
 public static partial class Functions
 {
-    // The service user's task checks due today or tomorrow and not yet actioned, by due time (so
-    // today's come first, as the app takes a tapped Today row's position in this reply):
+    // The service user's task checks due today or tomorrow and not yet actioned, by task, then due
+    // time:
     // [0] "Due dd/MM/yyyy HH:mm <task>", [1] task, [2] due, [4] task ID, [5] check (review) ID,
     // [8] alarm ID (none: 0); [3], [6], [7] unused.
     public static string AndroidChecks(Req r) =>
         Reply.Rows(r.Db.Rows("select 'Due ' || strftime('%d/%m/%Y %H:%M', c.due) || ' ' || t.text, t.text, c.due, '', t.id, c.id, '', '', 0 " +
             "from task_checks c join care_tasks t on t.id = c.task_id where t.client_id = @p0 and c.status <> 'actioned' " +
-            "and date(c.due) between date('now', 'localtime') and date('now', 'localtime', '+1 day') order by c.due, c.id", r.Int("nID")));
+            "and date(c.due) between date('now', 'localtime') and date('now', 'localtime', '+1 day') order by t.id, c.due, c.id", r.Int("nID")));
 
     // Records a review of a check: actioned, or outstanding and postponed by delay days.
     public static string AndroidTaskReview(Req r)

@@ -10,7 +10,7 @@ public sealed class Req(string function, Dictionary<string, string> args, Sqlite
     // Open read-write connection to the server's database, for this request only.
     public SqliteConnection Db { get; } = db;
 
-    // A raw argument, verbatim; "" when it was not sent.
+    // A raw argument, URL-decoded; "" when it was not sent.
     public string Arg(string name) => Args.TryGetValue(name, out string value) ? value : "";
 
     // An E(x) argument: hex -> AES -> trailing NULs stripped -> Latin-1.

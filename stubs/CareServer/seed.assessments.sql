@@ -1,9 +1,9 @@
 -- Stand-in for the app's care server (which can't be had): sample risk and health assessments.
--- Ann Smith (1) has Falls (with a saved assessment and its wording) and Moving and Handling, and the
+-- Ann Smith (1) has Falls & Mobility (with a saved assessment and its wording) and Moving and Handling, and the
 -- health assessment Nutrition.
 
 INSERT INTO assessments (id, name, kind) VALUES
-    (1, 'Falls', 0),
+    (1, 'Falls & Mobility', 0),
     (2, 'Moving and Handling', 0),
     (3, 'Nutrition', 1);
 
@@ -22,7 +22,7 @@ INSERT INTO assessment_sections (id, assessment_id, position, title, lines, comm
     (32, 3, 2, 'Fluids', 'Drinking,Ability=Independent;Prompting;Assisted', 0);
 
 INSERT INTO assessment_records (id, client_id, assessment_id, card_name, staff, date, comment) VALUES
-    (1, 1, 1, 'Falls', 'sam', '2026-11-30 10:15:00', 'Reviewed after a fall in the lounge.');
+    (1, 1, 1, 'Falls & Mobility', 'sam', '2026-11-30 10:15:00', 'Reviewed after a fall in the lounge.');
 
 INSERT INTO assessment_record_lines (record_id, section_id, description, option, comment) VALUES
     (1, 11, 'Walking', 'Medium', ''),

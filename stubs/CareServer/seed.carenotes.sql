@@ -2,7 +2,7 @@
 -- plans and a care-plan file for Ann Smith (1) and Bill Brown (2).
 INSERT INTO evaluations (id, name, pick_time, comment, clear_choices, clear_text) VALUES
     (1, 'Daily Notes', 1, 1, 0, 0),
-    (2, 'Personal Care', 1, 0, 0, 0);
+    (2, 'Washing & Dressing', 1, 0, 0, 0);
 
 INSERT INTO evaluation_items (id, eval_id, pos, description, dropdown) VALUES
     (1, 1, 1, 'Mood', 1),
@@ -27,7 +27,7 @@ INSERT INTO evaluation_answers (record_id, item_id, description, selection, note
 
 INSERT INTO care_plans (id, client_id, problem, date, staff, need, goals, actions, active) VALUES
     (1, 1, 'Daily Notes', '2024-04-01 10:00:00', 'carol', 'Low mood in the mornings', 'Settled and eating well', 'Offer tea and the paper at 10', 1),
-    (2, 1, 'Personal Care', '2024-04-01 10:30:00', 'carol', 'Needs help to bathe', 'Bath twice a week', 'Two staff for the bath; check skin', 1),
+    (2, 1, 'Washing & Dressing', '2024-04-01 10:30:00', 'carol', 'Needs help to bathe', 'Bath twice a week', 'Two staff for the bath; check skin', 1),
     (3, 2, 'Daily Notes', '2024-04-03 11:00:00', 'carol', 'Settling in', 'Join in activities', 'Invite to the lounge after lunch', 0);
 
 INSERT INTO care_plan_files (client_id, path, data) VALUES

@@ -36,11 +36,13 @@ INSERT INTO template_1006 (DOC_ID, CARERSSurname, CARERSFirstName, CARERSPOVA, C
 
 -------------------------------------------------------------------------------
 -- Users and permission sets. password = sum of charCode(i) * (i + 1):
--- carol123 -> 2671, sam123 -> 1388.
+-- carol123 -> 2671, sam123 -> 1388; longer than 8 characters, the hex of E(password):
+-- tomhughes2026.
 -------------------------------------------------------------------------------
 INSERT INTO users (id, name, password, did) VALUES
     (1, 'carol', '2671', 1),
-    (2, 'sam', '1388', 2);
+    (2, 'sam', '1388', 2),
+    (3, 'tom', 'D45D963724BF15124531F69C864CF34158095E3AD5683A230100168365D6DB42', 4);
 
 INSERT INTO sets (id, name) VALUES
     (1, 'Managers'),
@@ -48,7 +50,8 @@ INSERT INTO sets (id, name) VALUES
 
 INSERT INTO user_sets (user_id, set_id) VALUES
     (1, 1),
-    (2, 2);
+    (2, 2),
+    (3, 2);
 
 INSERT INTO set_areas (set_id, area, enabled) VALUES
     (1, 'Beech Wing', 1),

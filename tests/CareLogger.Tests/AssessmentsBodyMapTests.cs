@@ -34,9 +34,9 @@ namespace CareLogger.Tests
         {
             using var h = new Harness();
             h.StartServer();
-            string output = h.Phone(Care(h, "tap Risk Assessments", "tap Falls", "show", "pick 9 High", "tap Comments",
+            string output = h.Phone(Care(h, "tap Risk Assessments", "tap Falls & Mobility", "show", "pick 9 High", "tap Comments",
                 "type tbComments Reviewed with Ann", "tap Assessment", "show", "tap Back", "tap Save", "show",
-                "tap Falls", "show", "tap Comments", "show"));
+                "tap Falls & Mobility", "show", "tap Comments", "show"));
             string[] shows = Harness.Shows(output);
             Assert.Contains("tab \"Mobility\" *", shows[0]);
             Assert.Contains("row \"on | Walking aid\"", shows[0]);
@@ -76,17 +76,17 @@ namespace CareLogger.Tests
             h.StartServer();
             // Only some customers see Risk Attachments (carepage.xaml.cs): project 3 is one.
             string output = h.Phone(new[] { "tap Configure", "tap Settings", "type tbPIN 0000", "tap OK", "type tbProduct 3", "tap Save" }
-                .Concat(Care(h, "tap Risk Attachments", "show", "tap Falls risk plan", "tap Back", "tap Back", "tap Back",
-                "tap Policies and Procedures", "show", "tap Fire safety")).ToArray());
+                .Concat(Care(h, "tap Risk Attachments", "show", "tap Falls & mobility plan", "tap Back", "tap Back", "tap Back",
+                "tap Policies and Procedures", "show", "tap Fire safety & evacuation")).ToArray());
             string[] shows = Harness.Shows(output);
-            Assert.Contains("Button \"Falls risk plan\"", shows[0]);
+            Assert.Contains("Button \"Falls & mobility plan\"", shows[0]);
             Assert.Contains("Button \"Hoist check\"", shows[0]);
             Assert.Contains("Button \"Safeguarding adults\"", shows[1]);
             var opened = Regex.Matches(output, @"OPEN (.*) \((\d+) bytes\)");
             Assert.Equal(2, opened.Count);
             Assert.EndsWith("falls-risk-plan.txt", opened[0].Groups[1].Value);
             Assert.Equal("Falls risk plan for Ann Smith\nFrame within reach; night light on; rug removed.\n", File.ReadAllText(opened[0].Groups[1].Value));
-            Assert.Equal(Sql(h, "select length(bytes) from policies where description = 'Fire safety'"), opened[1].Groups[2].Value);
+            Assert.Equal(Sql(h, "select length(bytes) from policies where description = 'Fire safety & evacuation'"), opened[1].Groups[2].Value);
             Assert.StartsWith("Fire safety\nRaise the alarm", File.ReadAllText(opened[1].Groups[1].Value));
         }
 

@@ -10,6 +10,8 @@ namespace CareLogger.Tests
         {
             using var h = new Harness();
             h.StartServer();
+            // A customer with no settings PIN keeps the phone's own (0000).
+            AssessmentsBodyMapTests.Sql(h, "update tablet_setup set pin = '' where customer_id = 'CARE01'");
             string output = h.Phone("tap Configure", "tap Import Settings", "type tbID NOPE99", "tap Save",
                 "tap Configure", "tap Import Settings", "type tbID CARE01", "tap Save", "show",
                 "tap Configure", "tap Settings", "type tbPIN 0000", "tap OK", "show");
@@ -19,6 +21,12 @@ namespace CareLogger.Tests
             Assert.Contains("== Home ==", home);
             Assert.Contains("Label \"Maple House Care\"", home);
             Assert.Contains("Entry tbIP = \"127.0.0.1:5000\"", Harness.After(output, "show"));
+
+            // Enter with the registration service unreachable leaves the ID open to correct.
+            h.StopServer();
+            string failed = h.Phone("tap Configure", "tap Import Settings", "type tbID CARE01", "enter tbID", "show");
+            Assert.Contains("ALERT \"Communications Problem\": \"Customer server not found\"", failed);
+            Assert.DoesNotContain("(disabled)", Harness.After(failed, "show"));
         }
 
         [Fact]
@@ -51,6 +59,16 @@ namespace CareLogger.Tests
             Assert.Contains("== Login ==", login);
             Assert.Contains("Entry tbName = \"carol\"\n", login.Replace("\r", ""));
             Assert.DoesNotContain("(disabled)", login);
+
+            // A password longer than 8 characters (tom's) is taken whole, not by its start.
+            Assert.Contains("ALERT \"Password Authority\"", h.Phone("tap Log In", "type tbName tom", "type tbPassword tomhughes20", "enter tbPassword"));
+            Assert.Contains("== Main ==", Harness.After(h.Phone("tap Log In", "type tbName tom", "type tbPassword tomhughes2026", "enter tbPassword", "show"), "show"));
+
+            // With the server gone the fields are enabled again, to try once more.
+            h.StopServer();
+            string unreachable = h.Phone("tap Log In", "type tbPassword tomhughes2026", "enter tbPassword", "show");
+            Assert.Contains("ALERT \"Communications Problem\": \"Server not found\"", unreachable);
+            Assert.DoesNotContain("(disabled)", Harness.After(unreachable, "show"));
         }
 
         [Fact]

@@ -67,22 +67,25 @@ namespace CareLogger.Tests
             Assert.Contains("Room : 7, Beech Wing", Harness.After(output, "pick cbClients Ann Smith"));
             Assert.Contains("Picker cbEvaluations = \"Daily Notes\"", Harness.After(output, "tap Notes"));
             Assert.Contains("Picker cbMedications = \"Metformin 500mg\"", Harness.After(output, "tap Medication"));
-            Assert.Contains("row \"Falls\"", Harness.After(output, "tap Risk Assessments"));
+            Assert.Contains("row \"Falls & Mobility\"", Harness.After(output, "tap Risk Assessments"));
             Assert.Contains("row \"Early Life\"", Harness.After(output, "tap Life Story"));
             Assert.Contains("#66FF0000", Harness.After(output, "tap Body Map"));
         }
 
         [Fact]
-        public void CareNoteSavedOfflineThroughItsCommentPageReturnsToTheCarePageStoredOnce()
+        public void CareNoteAndBodyMapCommentsSavedOfflineReturnOnceAndAreStoredOnce()
         {
             using var h = new Harness();
             h.StartServer();
             Synchronise(h);
+            // [11] the right forearm, whose two notes each get a comment: two records, one return.
             string output = h.Phone(Offline.Concat(new[] { "tap Service Users", "pick cbClients Ann Smith", "tap Care Notes", "tap Notes",
-                "tap btnSave", "type tbComment Slept well", "tap Save", "show" }).ToArray());
+                "tap btnSave", "type tbComment Slept well", "tap Save", "show",
+                "tap Body Map", "show", "tap 11", "show", "type 3 Fading well", "type 4 Dressing changed", "tap Save Comments / Photo", "show" }).ToArray());
             Assert.Contains("ALERT \"Send Failure\"", output);
-            Assert.Contains("== Care Page ==", Harness.After(output, "show"));
-            Assert.Contains("Label \"1 offline records to be downloaded\"", h.Phone("show"));
+            Assert.Contains("== Care Page ==", Harness.Shows(output)[0]);
+            Assert.Contains("== Body Map ==", Harness.After(output, "tap Save Comments / Photo"));
+            Assert.Contains("Label \"3 offline records to be downloaded\"", h.Phone("show"));
         }
 
         [Fact]

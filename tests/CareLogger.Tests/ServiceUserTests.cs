@@ -65,6 +65,7 @@ namespace CareLogger.Tests
                 "tap Picture", $"camera {second}", "tap Photo", "tap Save",
                 "tap Contact 1", "show", "type 1 Mary Brown", "type 3 0700 900123", "tap Save", "tap Contact 1", "show", "back",
                 "tap Leaving", "show", "tap 1", "show", "pick 2 2026-11-30", "pick 3 Hospital", "tap Save", "tap Leaving", "show",
+                "tap Professionals", "tap Save", "tap Professionals", "show",
                 "back", "back", "pick cbClients Ann Smith", "pick cbClients Bill Brown", "show");
             Assert.Contains("Entry = \"\"", Harness.Shows(output)[0]);
             Assert.Contains("Entry = \"0700 900123\"", Harness.Shows(output)[1]);
@@ -73,8 +74,10 @@ namespace CareLogger.Tests
             Assert.Contains("CheckBox = on", left);
             Assert.Contains("DatePicker = 2026-11-30", left);
             Assert.Contains("Picker = \"Hospital\" (3 items)", left);
-            Assert.Contains("Image img \"(picture)\"", Harness.Shows(output)[5]);
-            Assert.Contains("Contact 1 : Mary Brown 0700 900123", Harness.Shows(output)[5]);
+            // A date and time field keeps its time through a save.
+            Assert.Contains("DatePicker = 2026-11-20\n[5] TimePicker = 14:30", Harness.Shows(output)[5]);
+            Assert.Contains("Image img \"(picture)\"", Harness.Shows(output)[6]);
+            Assert.Contains("Contact 1 : Mary Brown 0700 900123", Harness.Shows(output)[6]);
             Assert.Equal("FFD8FFD9", AssessmentsBodyMapTests.Sql(h, "select hex(image) from client_photos where client_id = 2"));
         }
 
@@ -106,7 +109,8 @@ namespace CareLogger.Tests
             h.StartServer();
             string output = Care(h, "tap Notes", "show", "tap Low*", "type tbComment Tearful after a call", "tap Save",
                 "pick 7 Ate half", "type 8 Bingo", "tap btnSave", "tap Save", "type tbComment Brighter later", "tap Save",
-                "tap Notes", "show", "back", "tap Care Plans", "tap Evaluations (latest)", "tap Create", "show");
+                "tap Notes", "show", "pick cbEvaluations Washing & Dressing", "tap btnSave",
+                "tap Care Plans", "tap Evaluations (latest)", "tap Create", "show");
             string first = Harness.Shows(output)[0];
             Assert.Contains("Label \"2024-05-01 09:00:00 - sam\"", first);
             Assert.Contains("Picker = \"Ate most\" (5 items)", first);
@@ -119,6 +123,8 @@ namespace CareLogger.Tests
             string report = Harness.Shows(output)[2];
             Assert.Contains("Label \"Brighter later\"", report);
             Assert.Contains("Label \"Low*\"\nLabel \"Tearful after a call\"", report);
+            // A note on a form whose name holds '&' goes with the form's care plan.
+            Assert.Equal("2", AssessmentsBodyMapTests.Sql(h, "select plan_id from evaluation_records where eval_name = 'Washing & Dressing'"));
         }
 
         [Fact]
@@ -134,7 +140,7 @@ namespace CareLogger.Tests
             Assert.Contains("Label \"Evaluation\"\nLabel \"Date\"\nLabel \"Staff\"\nLabel \"Comments\"\nLabel \"Daily Notes\"", notes);
             Assert.Contains("Label \"Quiet morning.\"", notes);
             Assert.Contains("Label \"Appetite\"\nLabel \"Ate most\"", notes);
-            Assert.Contains("Label \"Care Plan: Personal Care\"", Harness.Shows(output)[2]);
+            Assert.Contains("Label \"Care Plan: Washing & Dressing\"", Harness.Shows(output)[2]);
             Assert.Contains("Label \"Two staff for the bath; check skin\"", Harness.Shows(output)[3]);
             Assert.DoesNotContain("Care Plan:", Harness.Shows(output)[4]);
         }
@@ -157,17 +163,18 @@ namespace CareLogger.Tests
             using var h = new Harness();
             h.StartServer();
             string today = DateTime.Today.ToString("dd/MM/yyyy");
-            string output = Care(h, "tap Care Tasks", "show", "tap 2", "show", "type ReviewNotes Linen changed", "tap Save", "show",
-                "tap 1", "pick cbStatus Outstanding", "pick cbPostponement 1", "tap Save", "show");
+            // Once postponed, Check pressure areas comes first in the reply (by task) but not in Today.
+            string output = Care(h, "tap Care Tasks", "show", "tap 1", "pick cbStatus Outstanding", "pick cbPostponement 1", "tap Save", "show",
+                "tap 1", "show", "type ReviewNotes Linen changed", "tap Save", "show");
             Assert.Contains($"[2] row \"Due {today} 14:00 Change bed linen\"", Harness.Shows(output)[0]);
-            Assert.Contains("Entry CareTask = \"Change bed linen\"", Harness.Shows(output)[1]);
             Assert.Contains("ALERT \"Task\": \"Record Saved Successfully\" [OK]", output);
-            string after = Harness.Shows(output)[2];
-            Assert.Contains("List cbToday (1 rows)", after);
-            Assert.DoesNotContain("Change bed linen", after);
-            string postponed = Harness.Shows(output)[3];
-            Assert.Contains("List cbToday (0 rows)", postponed);
+            string postponed = Harness.Shows(output)[1];
+            Assert.Contains("List cbToday (1 rows)", postponed);
             Assert.Contains($"Due {DateTime.Today.AddDays(1):dd/MM/yyyy} 09:00 Check pressure areas", postponed);
+            Assert.Contains("Entry CareTask = \"Change bed linen\"", Harness.Shows(output)[2]);
+            string after = Harness.Shows(output)[3];
+            Assert.Contains("List cbToday (0 rows)", after);
+            Assert.DoesNotContain("Change bed linen", after);
         }
 
         [Fact]

@@ -23,6 +23,8 @@ namespace Care_Logger
         public static string m_szServiceVer = "";
         public static string m_szCustomer = "";
         public static List<FailData> fds;
+        // True while the stored records are being sent, one after another.
+        bool m_bSending = false;
         public static List<string> szAreaRows;       
         public int m_nLoginID;
         public int m_nCLIncidents;
@@ -196,12 +198,15 @@ namespace Care_Logger
                 FailData fd = fds[0];
                 CallServerFunctionRetry(null, fd.function, HandleClock, HandleClockFail, !fd.function.StartsWith("AddIncidentEx"));
             }
+            else
+                m_bSending = false;
             main.ip.WriteMessage(0);
             return true;
         }
 
         public bool HandleClockFail(FailData fd)
         {
+            m_bSending = false;
             main.ip.WriteMessage(0);
             main.ip.DisplayAlert("Upload failed", "The upload of the record has not succeeded at this time.", "Close");
             return true;
@@ -209,8 +214,9 @@ namespace Care_Logger
 
         public bool SendFailData()
         {
-            if (fds.Count > 0)
+            if (fds.Count > 0 && !m_bSending)
             {
+                m_bSending = true;
                 FailData fd = fds[0];
                 CallServerFunctionRetry(null, fd.function, HandleClock, HandleClockFail, !fd.function.StartsWith("AddIncidentEx"));
             }
@@ -579,6 +585,9 @@ namespace Care_Logger
                                 Xamarin.Forms.Application.Current.Properties[szName + "Time"] = System.DateTime.Now.ToString("dd/MM/yyyy HH:mm");
                             }
                         }
+                        reader.Dispose();
+                        dataStream.Dispose();
+                        response.Dispose();
                         await PopAllPopupAsync(pg);
                         HandleOutput.Invoke("");
                         return;
