@@ -1,6 +1,6 @@
 -- Stand-in for the app's care server (which can't be had): sample risk and health assessments.
--- Ann Smith (1) has Falls & Mobility (with a saved assessment and its wording) and Moving and Handling, and the
--- health assessment Nutrition.
+-- Ann Smith (1) has Falls & Mobility (with a saved assessment and its wording) and Moving and
+-- Handling, and the health assessment Nutrition.
 
 INSERT INTO assessments (id, name, kind) VALUES
     (1, 'Falls & Mobility', 0),

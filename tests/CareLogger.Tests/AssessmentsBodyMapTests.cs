@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace CareLogger.Tests
@@ -12,22 +11,6 @@ namespace CareLogger.Tests
     {
         static string[] Care(Harness h, params string[] commands) =>
             h.LogIn("carol", "carol123").Concat(new[] { "tap Service Users", "tap Care Notes" }).Concat(commands).ToArray();
-
-        // The server's own database, for what the phone cannot show.
-        static SqliteConnection Db(Harness h)
-        {
-            var db = new SqliteConnection($"Data Source={Path.Combine(Path.GetDirectoryName(h.PhoneData), "care.db")};Pooling=false");
-            db.Open();
-            return db;
-        }
-
-        internal static string Sql(Harness h, string sql)
-        {
-            using var db = Db(h);
-            using var command = db.CreateCommand();
-            command.CommandText = sql;
-            return command.ExecuteScalar()?.ToString();
-        }
 
         [Fact]
         public void RiskAssessmentOpensWithTheLastAnswersSavesAndShowsThemNextTime()
@@ -86,7 +69,7 @@ namespace CareLogger.Tests
             Assert.Equal(2, opened.Count);
             Assert.EndsWith("falls-risk-plan.txt", opened[0].Groups[1].Value);
             Assert.Equal("Falls risk plan for Ann Smith\nFrame within reach; night light on; rug removed.\n", File.ReadAllText(opened[0].Groups[1].Value));
-            Assert.Equal(Sql(h, "select length(bytes) from policies where description = 'Fire safety & evacuation'"), opened[1].Groups[2].Value);
+            Assert.Equal(h.Sql("select length(bytes) from policies where description = 'Fire safety & evacuation'"), opened[1].Groups[2].Value);
             Assert.StartsWith("Fire safety\nRaise the alarm", File.ReadAllText(opened[1].Groups[1].Value));
         }
 
@@ -116,7 +99,7 @@ namespace CareLogger.Tests
             Assert.Contains("== Body Map ==", shows[5]);
             Assert.Contains("Fading well - ", shows[6]);
             Assert.Contains("Dressing changed - ", shows[6]);
-            Assert.Equal("2", Sql(h, "select count(*) from bodymap_comments where photo = '/9j/2Q=='"));
+            Assert.Equal("2", h.Sql("select count(*) from bodymap_comments where photo = '/9j/2Q=='"));
         }
 
         [Fact]
@@ -132,7 +115,7 @@ namespace CareLogger.Tests
             Assert.Equal(4, Regex.Matches(output, "ALERT \"Body Map\": \"No Data to Save\"").Count);
             Assert.DoesNotContain("CRASH", output);
             Assert.Contains("== Body Map Notes ==", Harness.After(output, "show"));
-            Assert.Equal("0", Sql(h, "select count(*) from bodymap_notes where area_id = 1"));
+            Assert.Equal("0", h.Sql("select count(*) from bodymap_notes where area_id = 1"));
         }
     }
 }

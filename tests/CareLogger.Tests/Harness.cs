@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Microsoft.Data.Sqlite;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -110,6 +111,16 @@ namespace CareLogger.Tests
                 lock (output)
                     return output.ToString();
             }
+        }
+
+        /// <summary>Runs one statement on the server's own database (for what the phone cannot show) and returns its first value.</summary>
+        public string Sql(string sql)
+        {
+            using var db = new SqliteConnection($"Data Source={Path.Combine(folder, "care.db")};Pooling=false");
+            db.Open();
+            using var command = db.CreateCommand();
+            command.CommandText = sql;
+            return command.ExecuteScalar()?.ToString();
         }
 
         /// <summary>The commands that point the phone's settings at the server replacement.</summary>

@@ -11,7 +11,7 @@ namespace CareLogger.Tests
             using var h = new Harness();
             h.StartServer();
             // A customer with no settings PIN keeps the phone's own (0000).
-            AssessmentsBodyMapTests.Sql(h, "update tablet_setup set pin = '' where customer_id = 'CARE01'");
+            h.Sql("update tablet_setup set pin = '' where customer_id = 'CARE01'");
             string output = h.Phone("tap Configure", "tap Import Settings", "type tbID NOPE99", "tap Save",
                 "tap Configure", "tap Import Settings", "type tbID CARE01", "tap Save", "show",
                 "tap Configure", "tap Settings", "type tbPIN 0000", "tap OK", "show");

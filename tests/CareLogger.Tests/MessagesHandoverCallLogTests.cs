@@ -38,7 +38,7 @@ namespace CareLogger.Tests
             using var h = new Harness();
             h.StartServer();
             // Two staff of one name are listed once; the picked recipient still gets the message.
-            AssessmentsBodyMapTests.Sql(h, "insert into template_1006 (DOC_ID, CARERSSurname, CARERSFirstName, CARERSFormerResident) values (6, 'Evans', 'Mary', 0)");
+            h.Sql("insert into template_1006 (DOC_ID, CARERSSurname, CARERSFirstName, CARERSFormerResident) values (6, 'Evans', 'Mary', 0)");
             string[] o = Run(h, "tap Messages", "tap Write Message", "show", "pick cbRecipient Patel, Sam", "type Notes Please restock gloves", "tap Send",
                 "tap Write Message", "pick cbType Holiday Request", "show", "pick cbRecipient Hughes, Tom", "pick HolidayTo 2027-02-05",
                 "pick HolidayFrom 2027-02-01", "type Notes Half term", "tap Send", "show");
@@ -46,7 +46,7 @@ namespace CareLogger.Tests
             Assert.Contains("Picker cbRecipient = \"<Select Employee>\" (3 items)", o[2]);
             Assert.Contains("Label \"Holiday 01/02/2027 to 05/02/2027\"\nLabel \"Holiday Request\"\nLabel \"Half term\"\nLabel \"No\"\nLabel \"Hughes, Tom\"", o[3]);
             Assert.Contains("Label \"Message from carol\"\nLabel \"General Message\"\nLabel \"Please restock gloves\"\nLabel \"No\"\nLabel \"Patel, Sam\"", o[3]);
-            Assert.Equal("2", AssessmentsBodyMapTests.Sql(h, "select recipient_id from messages where notes = 'Please restock gloves'"));
+            Assert.Equal("2", h.Sql("select recipient_id from messages where notes = 'Please restock gloves'"));
         }
 
         [Fact]

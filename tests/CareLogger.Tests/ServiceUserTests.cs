@@ -78,7 +78,7 @@ namespace CareLogger.Tests
             Assert.Contains("DatePicker = 2026-11-20\n[5] TimePicker = 14:30", Harness.Shows(output)[5]);
             Assert.Contains("Image img \"(picture)\"", Harness.Shows(output)[6]);
             Assert.Contains("Contact 1 : Mary Brown 0700 900123", Harness.Shows(output)[6]);
-            Assert.Equal("FFD8FFD9", AssessmentsBodyMapTests.Sql(h, "select hex(image) from client_photos where client_id = 2"));
+            Assert.Equal("FFD8FFD9", h.Sql("select hex(image) from client_photos where client_id = 2"));
         }
 
         [Fact]
@@ -124,7 +124,7 @@ namespace CareLogger.Tests
             Assert.Contains("Label \"Brighter later\"", report);
             Assert.Contains("Label \"Low*\"\nLabel \"Tearful after a call\"", report);
             // A note on a form whose name holds '&' goes with the form's care plan.
-            Assert.Equal("2", AssessmentsBodyMapTests.Sql(h, "select plan_id from evaluation_records where eval_name = 'Washing & Dressing'"));
+            Assert.Equal("2", h.Sql("select plan_id from evaluation_records where eval_name = 'Washing & Dressing'"));
         }
 
         [Fact]
