@@ -7,7 +7,7 @@ namespace Care_Logger.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
 
-    public class Permission3
+    public class JobFunctionPermission
     {
         public int ID;
         public String Name = "";
@@ -18,9 +18,9 @@ namespace Care_Logger.Views
     /// An area entry, whose State is a plain on/off flag, while each job function in JF keeps an
     /// integer State.
     /// </summary>
-    public class Permission2
+    public class AreaPermission
     {
-        public List<Permission3> JF = new List<Permission3>();
+        public List<JobFunctionPermission> JF = new List<JobFunctionPermission>();
         public String Name = "";
         public bool State;
     }
@@ -31,8 +31,8 @@ namespace Care_Logger.Views
         /// Both lists start empty rather than null, so a new User can be enumerated or added to
         /// without a null check.
         /// </summary>
-        public List<Permission2> Area = new List<Permission2>();
-        public List<Permission3> JF = new List<Permission3>();
+        public List<AreaPermission> Area = new List<AreaPermission>();
+        public List<JobFunctionPermission> JF = new List<JobFunctionPermission>();
         public int Alarms;
         public int BodyMap;
         public int CarePlans;

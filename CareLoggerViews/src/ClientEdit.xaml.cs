@@ -107,7 +107,7 @@ namespace Care_Logger.Views
             // index is both the grid row and the position in Names for this control. Save_Tapped
             // walks the controls in the same order with its own row counter, so the order of
             // controls, grid rows and Names must stay in step.
-            foreach (Control hutton in clnts.controls)
+            foreach (Control ct in clnts.controls)
             {
                 rowDef = new RowDefinition();
                 rowDef.Height = new GridLength(1, GridUnitType.Auto);
@@ -115,14 +115,14 @@ namespace Care_Logger.Views
 
                 StackLayout stack = new StackLayout();
                 stack.BackgroundColor = Color.White;
-                if(hutton.Type!="Image")
+                if(ct.Type!="Image")
                 {
                     Label lab;
                     lab = new Label();
                     lab.TextColor = Color.Black;
                     lab.BackgroundColor = Color.White;
                     lab.Margin = new Thickness(2);
-                    if(hutton.Type=="ComboWithNote")
+                    if(ct.Type=="ComboWithNote")
                     {
                         lab.VerticalTextAlignment = TextAlignment.Start;
                     }
@@ -133,7 +133,7 @@ namespace Care_Logger.Views
                     lab.HorizontalTextAlignment = TextAlignment.End;
                     lab.HorizontalOptions = LayoutOptions.FillAndExpand;
                     lab.VerticalOptions = LayoutOptions.FillAndExpand;
-                    lab.Text = hutton.Name.Replace("_", " ");
+                    lab.Text = ct.Name.Replace("_", " ");
                     stack.Children.Add(lab);
                 }
                 else
@@ -148,8 +148,8 @@ namespace Care_Logger.Views
                     img = new MyImage();
                     // The button and the control share the same MyImage. Ct_Clicked reaches it
                     // through the button, and Save_Tapped reaches it through ct.obj.
-                    getphoto.obj = hutton.obj = img;
-                    getphoto.Text = hutton.Name.Replace("_", " ");
+                    getphoto.obj = ct.obj = img;
+                    getphoto.Text = ct.Name.Replace("_", " ");
                     stack.Children.Add(getphoto);
                 }
 
@@ -161,7 +161,7 @@ namespace Care_Logger.Views
                 {
                     if(szID==o.__DOC_ID)
                     {
-                        if(hutton.Type=="Combo")
+                        if(ct.Type=="Combo")
                         {
                             StackLayout vbox;
                             vbox = new StackLayout();
@@ -178,16 +178,16 @@ namespace Care_Logger.Views
                             combo.HorizontalOptions = LayoutOptions.FillAndExpand;
                             combo.VerticalOptions = LayoutOptions.FillAndExpand;
 
-                            for (int p = 0; p < hutton.Data.Count; p++)
+                            for (int p = 0; p < ct.Data.Count; p++)
                             {
-                                string szItem = hutton.Data[p];
+                                string szItem = ct.Data[p];
                                 combo.Items.Add(szItem);
                                 // With RefId "Yes" the stored value is the item's ID, not its
-                                // text, so the match is made on hutton.IDs[p], which runs parallel
-                                // to hutton.Data.
-                                if (hutton.RefId == "Yes")
+                                // text, so the match is made on ct.IDs[p], which runs parallel
+                                // to ct.Data.
+                                if (ct.RefId == "Yes")
                                 {
-                                    if (o.Names[index] == hutton.IDs[p].ToString())
+                                    if (o.Names[index] == ct.IDs[p].ToString())
                                     {
                                         combo.SelectedItem = szItem;
                                     }
@@ -204,7 +204,7 @@ namespace Care_Logger.Views
 
                             maingrid.Children.Add(vbox, 1, index);
                         }
-                        else if(hutton.Type=="ComboWithNote")
+                        else if(ct.Type=="ComboWithNote")
                         {
                             StackLayout sl;
                             sl = new StackLayout();
@@ -236,17 +236,17 @@ namespace Care_Logger.Views
                             // Note, Data and IDs are parallel lists. combo.Note is filled in the
                             // same order as Items so Ct_SelectedIndexChanged can look up the note
                             // by SelectedIndex.
-                            for (int p = 0; p < hutton.Data.Count; p++)
+                            for (int p = 0; p < ct.Data.Count; p++)
                             {
-                                string szItem = hutton.Data[p];
-                                combo.Note.Add(hutton.Note[p]);
+                                string szItem = ct.Data[p];
+                                combo.Note.Add(ct.Note[p]);
                                 combo.Items.Add(szItem);
-                                if (hutton.RefId == "Yes")
+                                if (ct.RefId == "Yes")
                                 {
-                                    if (o.Names[index] == hutton.IDs[p].ToString())
+                                    if (o.Names[index] == ct.IDs[p].ToString())
                                     {
                                         combo.SelectedItem = szItem;
-                                        lab.Text = hutton.Note[p];
+                                        lab.Text = ct.Note[p];
                                     }
                                 }
                                 else
@@ -254,7 +254,7 @@ namespace Care_Logger.Views
                                     if (o.Names[index] == szItem)
                                     {
                                         combo.SelectedItem = szItem;
-                                        lab.Text = hutton.Note[p];
+                                        lab.Text = ct.Note[p];
                                     }
                                 }
                             }
@@ -262,7 +262,7 @@ namespace Care_Logger.Views
                             sl.Children.Add(lab);
                             maingrid.Children.Add(sl, 1, index);
                         }
-                        else if(hutton.Type=="Date")
+                        else if(ct.Type=="Date")
                         {
                             StackLayout sl;
                             sl = new StackLayout();
@@ -290,7 +290,7 @@ namespace Care_Logger.Views
                             sl.Children.Add(combo);
                             maingrid.Children.Add(sl, 1, index);
                         }
-                        else if(hutton.Type=="Time")
+                        else if(ct.Type=="Time")
                         {
                             StackLayout sl;
                             sl = new StackLayout();
@@ -318,7 +318,7 @@ namespace Care_Logger.Views
                             sl.Children.Add(combo);
                             maingrid.Children.Add(sl, 1, index);
                         }
-                        else if(hutton.Type=="DateTime")
+                        else if(ct.Type=="DateTime")
                         {
                             StackLayout sl;
                             sl = new StackLayout();
@@ -368,7 +368,7 @@ namespace Care_Logger.Views
                             sl.Children.Add(combo1);
                             maingrid.Children.Add(sl, 1, index);
                         }
-                        else if(hutton.Type=="HoursMins")
+                        else if(ct.Type=="HoursMins")
                         {
                             // The stored form is hours "." minutes, for example "2.05". Text
                             // without a "." shows as 0 : 00.
@@ -433,7 +433,7 @@ namespace Care_Logger.Views
                             sl.Children.Add(sl2);
                             maingrid.Children.Add(sl, 1, index);
                         }
-                        else if(hutton.Type=="Checkbox")
+                        else if(ct.Type=="Checkbox")
                         {
                             StackLayout sl;
                             sl = new StackLayout();
@@ -457,7 +457,7 @@ namespace Care_Logger.Views
                             sl.Children.Add(combo);
                             maingrid.Children.Add(sl, 1, index);
                         }
-                        else if(hutton.Type=="PoundsPence")
+                        else if(ct.Type=="PoundsPence")
                         {
                             // The stored form is pounds "." pence, for example "3.07". Text
                             // without a "." shows as 0 . 00.
@@ -523,7 +523,7 @@ namespace Care_Logger.Views
                             sl.Children.Add(sl2);
                             maingrid.Children.Add(sl, 1, index);
                         }
-                        else if(hutton.Type=="CheckDate")
+                        else if(ct.Type=="CheckDate")
                         {
                             StackLayout sl;
                             sl = new StackLayout();
@@ -569,14 +569,14 @@ namespace Care_Logger.Views
                             }
                             maingrid.Children.Add(sl, 1, index);
                         }
-                        else if (hutton.Type == "Image")
+                        else if (ct.Type == "Image")
                         {
                             StackLayout sl;
                             sl = new StackLayout();
                             sl.Orientation = StackOrientation.Horizontal;
                             sl.BackgroundColor = Color.White;
                             MyImage pic;
-                            pic = (MyImage)hutton.obj;
+                            pic = (MyImage)ct.obj;
                             pic.Margin = new Thickness(2);
                             pic.HorizontalOptions = LayoutOptions.FillAndExpand;
                             pic.VerticalOptions = LayoutOptions.FillAndExpand;
@@ -589,7 +589,7 @@ namespace Care_Logger.Views
                             sl.Children.Add(pic);
                             maingrid.Children.Add(sl, 1, index);
                         }
-                        else if (hutton.Type == "Notes")
+                        else if (ct.Type == "Notes")
                         {
                             StackLayout vbox;
                             vbox = new StackLayout();
@@ -678,8 +678,7 @@ namespace Care_Logger.Views
 
         private void Ct_Clicked(object sender, EventArgs e)
         {
-              MyImage mimg = (MyImage)((MyButton)sender).obj;
-              GetPictureAsync(mimg);
+              GetPictureAsync((MyImage)((MyButton)sender).obj);
         }
         /// <summary>
         /// The result of TakePhotoAsync is stored in mf even when it is null, as on a cancelled
@@ -791,15 +790,15 @@ namespace Care_Logger.Views
             {
                 int row = 0;
 
-                Grid mg_sg = null;
+                Grid maingrid = null;
                 JSonObjects newRow = new JSonObjects();
                 // Finds the grid the constructor put into mainPanel.
                 foreach (View v in this.mainPanel.Children)
                 {
                     if (v.GetType() == typeof(Grid))
-                        mg_sg = (Grid)v;
+                        maingrid = (Grid)v;
                 }
-                if (mg_sg != null)
+                if (maingrid != null)
                 {
                     // row follows the controls in order, matching the index used when the grid was
                     // built, so each control reads only its own column-1 cell. Every value is
@@ -809,7 +808,7 @@ namespace Care_Logger.Views
                     {
                         // Cast<StackLayout> holds because every cell in both columns was added as
                         // a StackLayout.
-                        foreach (StackLayout sl in mg_sg.Children.Cast<StackLayout>().Where(i => Grid.GetRow(i) == row && Grid.GetColumn(i) == 1))
+                        foreach (StackLayout sl in maingrid.Children.Cast<StackLayout>().Where(i => Grid.GetRow(i) == row && Grid.GetColumn(i) == 1))
                         {
                             if (ct.Type == "Combo")
                             {

@@ -31,12 +31,12 @@ namespace Care_Logger.Views
                 
                 tbID.IsEnabled = false;
 
-                String szPIN = "";
+                String szID = "";
 
                 if(tbID.Text != null)
-                    szPIN = tbID.Text.Trim();
+                    szID = tbID.Text.Trim();
 
-                CallServerFunctionRetry(this, szPIN);
+                CallServerFunctionRetry(this, szID);
                 
             };
 
@@ -52,12 +52,12 @@ namespace Care_Logger.Views
         }
         void Save_Tapped(object sender, EventArgs e)
         {
-            String szPIN = "";
+            String szID = "";
 
             if (tbID.Text != null)
-                szPIN = tbID.Text.Trim();
+                szID = tbID.Text.Trim();
 
-            CallServerFunctionRetry(this, szPIN);
+            CallServerFunctionRetry(this, szID);
         }
         void Cancel_Tapped(object sender, EventArgs e)
         {

@@ -243,7 +243,7 @@ namespace Care_Logger.Views
 
             int j = 0;
 
-            var users = ((XElement)xd.Descendants().ElementAt(0)).Descendants();
+            var users = xd.Descendants().ElementAt(0).Descendants();
             int numUsers = 0;
             foreach (var users1 in users)
             {
@@ -347,7 +347,7 @@ namespace Care_Logger.Views
                                                         }
                                                         if (!bFound)
                                                         {
-                                                            Permission2 p1 = new Permission2();
+                                                            AreaPermission p1 = new AreaPermission();
                                                             UserRows[num].Area.Add(p1);
                                                             p1.Name = name;
                                                             if (value.ToLower().Trim() == "true")
@@ -395,7 +395,7 @@ namespace Care_Logger.Views
                                                                             }
                                                                             if (!bFound1)
                                                                             {
-                                                                                Permission3 p2 = new Permission3();
+                                                                                JobFunctionPermission p2 = new JobFunctionPermission();
                                                                                 p1.JF.Add(p2);
                                                                                 p2.Name = name1;
                                                                                 p2.State = Int32Parse(value1);
@@ -444,7 +444,7 @@ namespace Care_Logger.Views
                                                         }
                                                         if (!bFound1)
                                                         {
-                                                            Permission3 p2 = new Permission3();
+                                                            JobFunctionPermission p2 = new JobFunctionPermission();
                                                             UserRows[num].JF.Add(p2);
                                                             p2.Name = name1;
                                                             p2.State = Int32Parse(value1);

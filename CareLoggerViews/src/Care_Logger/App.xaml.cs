@@ -263,19 +263,19 @@ namespace Care_Logger
         // ---------------------- encrypt / decrypt -----------------------------
         static byte[] decryptDataBuffer(byte[] derivedKeyBuffer, byte[] stringToDecrypt, SymmetricAlgorithm algNameString, int keysize, byte[] ivBuffer)
         {
-            byte[] algNameStringBuffer = null;
+            byte[] decryptedBuffer = null;
             try
             {
                 byte[] encryptedDataBuffer = PCLCrypto.WinRTCrypto.CryptographicBuffer.CreateFromByteArray(stringToDecrypt);
                 var provider = PCLCrypto.WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(algNameString);
                 var symetricKey = provider.CreateSymmetricKey(derivedKeyBuffer);
-                algNameStringBuffer = PCLCrypto.WinRTCrypto.CryptographicEngine.Decrypt(symetricKey, encryptedDataBuffer);
+                decryptedBuffer = PCLCrypto.WinRTCrypto.CryptographicEngine.Decrypt(symetricKey, encryptedDataBuffer);
                 
             }
             catch (System.Exception)
             {
             }
-            return algNameStringBuffer;
+            return decryptedBuffer;
         }
 
         public string Decrypt(string szInput)
@@ -328,20 +328,20 @@ namespace Care_Logger
 
         static byte[] encryptDataBuffer(byte[] derivedKeyBuffer, byte[] bufferToEncrypt, SymmetricAlgorithm algNameString, int keysize, byte[] ivBuffer)
         {
-            byte[] algNameStringBuffer = null;
+            byte[] encryptedBuffer = null;
             try
             {
                 var provider = PCLCrypto.WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(algNameString);
                 var symetricKey = provider.CreateSymmetricKey(derivedKeyBuffer);
 
-                byte[] result2 = PCLCrypto.WinRTCrypto.CryptographicBuffer.CreateFromByteArray(bufferToEncrypt);
-                byte[] result3 = PCLCrypto.WinRTCrypto.CryptographicEngine.Encrypt(symetricKey, result2);
-                PCLCrypto.WinRTCrypto.CryptographicBuffer.CopyToByteArray(result3, out algNameStringBuffer);
+                byte[] dataBuffer = PCLCrypto.WinRTCrypto.CryptographicBuffer.CreateFromByteArray(bufferToEncrypt);
+                byte[] encryptedData = PCLCrypto.WinRTCrypto.CryptographicEngine.Encrypt(symetricKey, dataBuffer);
+                PCLCrypto.WinRTCrypto.CryptographicBuffer.CopyToByteArray(encryptedData, out encryptedBuffer);
             }
             catch (System.Exception)
             {
             }
-            return algNameStringBuffer;
+            return encryptedBuffer;
         }
 
         public static string Encrypt(string Data)
@@ -436,19 +436,18 @@ namespace Care_Logger
                 int nL1 = 0;
                 int nS1 = 0;
                 int nThis = 0;
-                string[] rows = new string[nCols];
+                string[] cells = new string[nCols];
                 while ((nL1 = szRow.IndexOf(":::", nS1)) != -1)
                 {
-                    string szRc = szRow.Substring(nS1, nL1 - nS1);
-                    rows[nThis] = szRc;
+                    cells[nThis] = szRow.Substring(nS1, nL1 - nS1);
                     nS1 = nL1 + 3;
                     nThis++;
                 }
                 string szR = szRow.Substring(nS1, szRow.Length - nS1);
-                if (nThis < rows.Length)
-                    rows[nThis] = szR;
+                if (nThis < cells.Length)
+                    cells[nThis] = szR;
                 if (nRows < szRows.Length)
-                    szRows[nRows] = rows;
+                    szRows[nRows] = cells;
                 nS = nL + 3;
                 nRows++;
             }
