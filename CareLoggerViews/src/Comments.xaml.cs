@@ -248,8 +248,7 @@ namespace Care_Logger.Views
         void OtherStaff_Tapped(System.Object sender, System.EventArgs e)
         {
             // The picker gets the full list and the list view it fills back in.
-            SelectMultiple page = new SelectMultiple(szOtherStaffFull, cbOtherStaff, 0);
-            Navigation.PushAsync(page);
+            Navigation.PushAsync(new SelectMultiple(szOtherStaffFull, cbOtherStaff, 0));
         }
 
 
@@ -331,12 +330,12 @@ namespace Care_Logger.Views
             // For ID 12, the text before encryption is
             // "IncidentInformXRefRefId:::12;;;IncidentInformXRefNameId:::%%%;;;". Nothing is
             // written when no one is selected, or when the list never loaded.
-            foreach (ClientDisplay s in cbOtherStaff.ItemsSource ?? new ObservableCollection<ClientDisplay>())
+            foreach (ClientDisplay cd in cbOtherStaff.ItemsSource ?? new ObservableCollection<ClientDisplay>())
             {
-                if (s.ID > 0)
+                if (cd.ID > 0)
                 {
                     string szTemp = "";
-                    szTemp += "IncidentInformXRefRefId:::" + s.ID.ToString() + ";;;";
+                    szTemp += "IncidentInformXRefRefId:::" + cd.ID.ToString() + ";;;";
                     szTemp += "IncidentInformXRefNameId:::%%%;;;";
                     szData += ":::60118szSQL=" + App.Encrypt(szTemp);
                 }
@@ -359,21 +358,18 @@ namespace Care_Logger.Views
 
         private void Sign_Tapped(object sender, EventArgs e)
         {
-            Signing page = new Signing();
-            Navigation.PushAsync(page);
+            Navigation.PushAsync(new Signing());
         }
 
         private void FollowUp_Tapped(object sender, EventArgs e)
         {
-            FollowUps page = new FollowUps();
-            Navigation.PushAsync(page);
+            Navigation.PushAsync(new FollowUps());
             
         }
 
         private void Comments_Tapped(object sender, EventArgs e)
         {
-            WitnessComments page = new WitnessComments();
-            Navigation.PushAsync(page);
+            Navigation.PushAsync(new WitnessComments());
 
         }
 

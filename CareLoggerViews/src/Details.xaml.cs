@@ -88,29 +88,25 @@ namespace Care_Logger.Views
         {
             // The hour and minute are zero-padded to two digits, so "7" and "5" become "07:05". A
             // trailing space separates the date from the time.
-            string DateString = DateOccurred.Date.ToString("dd/MM/yyyy ")
+            return DateOccurred.Date.ToString("dd/MM/yyyy ")
                 + ((double)App.mp.Int32Parse(HourOccurred.Text)).ToString("00") + ":" 
                 + ((double)App.mp.Int32Parse(MinuteOccurred.Text)).ToString("00");
-            return DateString;
         }
 
         public string GetDateOnly()
         {
-            string DateString = DateOccurred.Date.ToString("dd/MM/yyyy");
-            return DateString;
+            return DateOccurred.Date.ToString("dd/MM/yyyy");
         }
 
         public string GetTimeOnly()
         {
-            string DateString = ((double)App.mp.Int32Parse(HourOccurred.Text)).ToString("00") + ":"
+            return ((double)App.mp.Int32Parse(HourOccurred.Text)).ToString("00") + ":"
                 + ((double)App.mp.Int32Parse(MinuteOccurred.Text)).ToString("00");
-            return DateString;
         }
 
         public string GetMonthOnly()
         {
-            string DateString = DateOccurred.Date.ToString("MMMM");
-            return DateString;
+            return DateOccurred.Date.ToString("MMMM");
         }
 
         public void SetValues(string[] In)
@@ -325,8 +321,7 @@ namespace Care_Logger.Views
             int i = 0;
             foreach (string[] item in szAreasDetails)
             {
-                string szDetail = item[1];
-                cbServiceName.Items.Add(szDetail);
+                cbServiceName.Items.Add(item[1]);
                 if (szItem == item[1])
                 {
                     cbServiceName.SelectedIndex = i;
@@ -339,8 +334,7 @@ namespace Care_Logger.Views
             int i = 0;
             foreach (string[] item in szLocationsDetails)
             {
-                string szDetail = item[1];
-                cbLocation.Items.Add(szDetail);
+                cbLocation.Items.Add(item[1]);
                 if (szItem == item[1])
                 {
                     cbLocation.SelectedIndex = i;
@@ -353,8 +347,7 @@ namespace Care_Logger.Views
             int i = 0;
             foreach (string[] item in szDurationDetails)
             {
-                string szDetail = item[1];
-                cbDuration.Items.Add(szDetail);
+                cbDuration.Items.Add(item[1]);
                 if (szItem == item[1])
                 {
                     cbDuration.SelectedIndex = i;
@@ -388,25 +381,25 @@ namespace Care_Logger.Views
             {
                 for (int i = 0; i < szSelected.Length; i++)
                 {
-                    ClientDisplay offer = new ClientDisplay();
+                    ClientDisplay cd = new ClientDisplay();
                     for (int j = 0; j < szFull.Length; j++)
                     {
                         if (szFull[j][0] == szSelected[i][1])
                         {
-                            offer.Name = szFull[j][1] + ", " + szFull[j][2];
+                            cd.Name = szFull[j][1] + ", " + szFull[j][2];
                         }
                     }
-                    offer.ID = App.mp.Int32Parse(szSelected[i][1]);
-                    oc.Add(offer);
+                    cd.ID = App.mp.Int32Parse(szSelected[i][1]);
+                    oc.Add(cd);
                 }
                 // An empty selection shows a single -1 placeholder row. GetValues treats that row
                 // as missing for types and factors, but not for witnesses.
                 if (szSelected.Length == 0)
                 {
-                    ClientDisplay offer = new ClientDisplay();
-                    offer.Name = "<No selection>";
-                    offer.ID = -1;
-                    oc.Add(offer);
+                    ClientDisplay cd = new ClientDisplay();
+                    cd.Name = "<No selection>";
+                    cd.ID = -1;
+                    oc.Add(cd);
                 }
 
                 cbWitnesses.ItemsSource = oc;
@@ -431,23 +424,23 @@ namespace Care_Logger.Views
             {
                 for (int i = 0; i < szSelected.Length; i++)
                 {
-                    ClientDisplay offer = new ClientDisplay();
+                    ClientDisplay cd = new ClientDisplay();
                     for (int j = 0; j < szFull.Length; j++)
                     {
                         if (szFull[j][0] == szSelected[i][1])
                         {
-                            offer.Name = szFull[j][1];
+                            cd.Name = szFull[j][1];
                         }
                     }
-                    offer.ID = App.mp.Int32Parse(szSelected[i][1]);
-                    oc.Add(offer);
+                    cd.ID = App.mp.Int32Parse(szSelected[i][1]);
+                    oc.Add(cd);
                 }
                 if (szSelected.Length == 0)
                 {
-                    ClientDisplay offer = new ClientDisplay();
-                    offer.Name = "<No selection>";
-                    offer.ID = -1;
-                    oc.Add(offer);
+                    ClientDisplay cd = new ClientDisplay();
+                    cd.Name = "<No selection>";
+                    cd.ID = -1;
+                    oc.Add(cd);
                 }
 
                 cbType.ItemsSource = oc;
@@ -472,23 +465,23 @@ namespace Care_Logger.Views
             {
                 for (int i = 0; i < szSelected.Length; i++)
                 {
-                    ClientDisplay offer = new ClientDisplay();
+                    ClientDisplay cd = new ClientDisplay();
                     for (int j = 0; j < szFull.Length; j++)
                     {
                         if (szFull[j][0] == szSelected[i][1])
                         {
-                            offer.Name = szFull[j][1];
+                            cd.Name = szFull[j][1];
                         }
                     }
-                    offer.ID = App.mp.Int32Parse(szSelected[i][1]);
-                    oc.Add(offer);
+                    cd.ID = App.mp.Int32Parse(szSelected[i][1]);
+                    oc.Add(cd);
                 }
                 if (szSelected.Length == 0)
                 {
-                    ClientDisplay offer = new ClientDisplay();
-                    offer.Name = "<No selection>";
-                    offer.ID = -1;
-                    oc.Add(offer);
+                    ClientDisplay cd = new ClientDisplay();
+                    cd.Name = "<No selection>";
+                    cd.ID = -1;
+                    oc.Add(cd);
                 }
 
                 cbAutismSpecificFactor.ItemsSource = oc;

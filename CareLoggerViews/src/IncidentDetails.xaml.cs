@@ -138,7 +138,7 @@ namespace Care_Logger.Views
                                true, "T60117", m_bOffline);
 
             string szSQL60029 = "select AlarmsEmailSettingType, AlarmsEmailSettingAlarm, AlarmsEmailSettingArea, AlarmsEmailSettingTo from template_60029";
-            App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60029&szSQL=" + App.Encrypt(szSQL60029), HandleReturnWitness, HandleFail,
+            App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60029&szSQL=" + App.Encrypt(szSQL60029), HandleReturn60029, HandleFail,
                                 true, "TSetting", m_bOffline);
             return true;
         }
@@ -299,8 +299,8 @@ namespace Care_Logger.Views
         {
             if (szIn != null)
             {
-                string[][] szclientsDetails = App.mp.getReturnedRows(szIn);
-                Injuries.m_Injuries.FillIncidentServiceUser(szClientDetails, szclientsDetails);
+                string[][] szClientsInjured = App.mp.getReturnedRows(szIn);
+                Injuries.m_Injuries.FillIncidentServiceUser(szClientDetails, szClientsInjured);
             }
             return true;
         }
@@ -309,8 +309,8 @@ namespace Care_Logger.Views
         {
             if (szIn != null)
             {
-                string[][] sztypeDetails = App.mp.getReturnedRows(szIn);
-                Injuries.m_Injuries.FillIncidentStaffInjured(szEmployeeDetails, sztypeDetails);
+                string[][] szStaffInjured = App.mp.getReturnedRows(szIn);
+                Injuries.m_Injuries.FillIncidentStaffInjured(szEmployeeDetails, szStaffInjured);
             }
             return true;
         }
@@ -319,8 +319,8 @@ namespace Care_Logger.Views
         {
             if (szIn != null)
             {
-                string[][] sztypeDetails = App.mp.getReturnedRows(szIn);
-                Details.m_Details.FillIncidentType(szTypeDetails, sztypeDetails);
+                string[][] szIncidentTypes = App.mp.getReturnedRows(szIn);
+                Details.m_Details.FillIncidentType(szTypeDetails, szIncidentTypes);
             }
             return true;
         }
@@ -329,8 +329,8 @@ namespace Care_Logger.Views
         {
             if (szIn != null)
             {
-                string[][] szfactorDetails = App.mp.getReturnedRows(szIn);
-                Details.m_Details.FillAutismSpecificFactorXRef(szFactorDetails, szfactorDetails);
+                string[][] szAutismSpecificFactorXRef = App.mp.getReturnedRows(szIn);
+                Details.m_Details.FillAutismSpecificFactorXRef(szFactorDetails, szAutismSpecificFactorXRef);
             }
             return true;
         }
@@ -449,8 +449,8 @@ namespace Care_Logger.Views
             }
             bAllSaved = bAllSaved && Injuries.m_Injuries.GetValues();
             string sz = "";
-            bool szIntervention = Intervention.m_Intervention.GetValues(ref sz);
-            bAllSaved = bAllSaved && szIntervention;
+            bool bIntervention = Intervention.m_Intervention.GetValues(ref sz);
+            bAllSaved = bAllSaved && bIntervention;
             bAllSaved = bAllSaved && Medication.m_Medication.GetValues();
             bAllSaved = bAllSaved && Comments.m_Comments.GetValues();
 
@@ -920,7 +920,7 @@ namespace Care_Logger.Views
         }
 
 
-        public bool HandleReturnWitness(string szIn)
+        public bool HandleReturn60029(string szIn)
         {
             if (szIn != null)
             {

@@ -166,7 +166,7 @@ namespace Care_Logger.Views
             szInjuredPersonFull = szFull;
             szInjuredPersonSelected = szSelected;
 
-            ObservableCollection<ClientDisplay> Ser = new ObservableCollection<ClientDisplay>();
+            ObservableCollection<ClientDisplay> oc = new ObservableCollection<ClientDisplay>();
 
             var template = new DataTemplate(typeof(CustomCell));
 
@@ -177,33 +177,33 @@ namespace Care_Logger.Views
                 // the full list.
                 for (int i = 0; i < szSelected.Length; i++)
                 {
-                    ClientDisplay Stock = new ClientDisplay();
+                    ClientDisplay cd = new ClientDisplay();
                     for (int y = 0; y < szFull.Length; y++)
                     {
                         // If no full-list row matches, Name stays unset but the entry is still
                         // added with its ID.
                         if (szFull[y][0] == szSelected[i][1])
                         {
-                            Stock.Name = szFull[y][1];
+                            cd.Name = szFull[y][1];
                         }
                     }
                     // Int32Parse is called on the raw ID text, so its handling of bad input
                     // decides the ID that gets stored.
-                    Stock.ID = App.mp.Int32Parse(szSelected[i][1]);
-                    Ser.Add(Stock);
+                    cd.ID = App.mp.Int32Parse(szSelected[i][1]);
+                    oc.Add(cd);
                 }
 
                 // With nothing selected, one placeholder row keeps the list tappable; ID -1 keeps
                 // it out of OfflineData.
                 if (szSelected.Length == 0)
                 {
-                    ClientDisplay Stock = new ClientDisplay();
-                    Stock.Name = "<No selection>";
-                    Stock.ID = -1;
-                    Ser.Add(Stock);
+                    ClientDisplay cd = new ClientDisplay();
+                    cd.Name = "<No selection>";
+                    cd.ID = -1;
+                    oc.Add(cd);
                 }
 
-                cbInjuredPerson.ItemsSource = Ser;
+                cbInjuredPerson.ItemsSource = oc;
                 cbInjuredPerson.ItemTemplate = template;
             }
         }
@@ -213,7 +213,7 @@ namespace Care_Logger.Views
             szStaffInjuredFull = szFull;
             szStaffInjuredSelected = szSelected;
 
-            ObservableCollection<ClientDisplay> Ser = new ObservableCollection<ClientDisplay>();
+            ObservableCollection<ClientDisplay> oc = new ObservableCollection<ClientDisplay>();
 
             var template = new DataTemplate(typeof(CustomCell));
 
@@ -221,28 +221,28 @@ namespace Care_Logger.Views
             {
                 for (int i = 0; i < szSelected.Length; i++)
                 {
-                    ClientDisplay Stock = new ClientDisplay();
+                    ClientDisplay cd = new ClientDisplay();
                     for (int y = 0; y < szFull.Length; y++)
                     {
                         if (szFull[y][0] == szSelected[i][1])
                         {
                             // Staff names are built from columns 1 and 2 as "col1, col2".
-                            Stock.Name = szFull[y][1] + ", " + szFull[y][2];
+                            cd.Name = szFull[y][1] + ", " + szFull[y][2];
                         }
                     }
-                    Stock.ID = App.mp.Int32Parse(szSelected[i][1]);
-                    Ser.Add(Stock);
+                    cd.ID = App.mp.Int32Parse(szSelected[i][1]);
+                    oc.Add(cd);
                 }
 
                 if (szSelected.Length == 0)
                 {
-                    ClientDisplay Stock = new ClientDisplay();
-                    Stock.Name = "<No selection>";
-                    Stock.ID = -1;
-                    Ser.Add(Stock);
+                    ClientDisplay cd = new ClientDisplay();
+                    cd.Name = "<No selection>";
+                    cd.ID = -1;
+                    oc.Add(cd);
                 }
 
-                cbStaffInjured.ItemsSource = Ser;
+                cbStaffInjured.ItemsSource = oc;
                 cbStaffInjured.ItemTemplate = template;
             }
         }
@@ -267,17 +267,17 @@ namespace Care_Logger.Views
             string szOfflineData = "";
 
             // If FillIncidentServiceUser never set ItemsSource, there is nothing to write.
-            foreach (ClientDisplay Stock in (ObservableCollection<ClientDisplay>)cbInjuredPerson.ItemsSource ?? new ObservableCollection<ClientDisplay>())
+            foreach (ClientDisplay cd in (ObservableCollection<ClientDisplay>)cbInjuredPerson.ItemsSource ?? new ObservableCollection<ClientDisplay>())
             {
                 // Entries with ID -1 are the "<No selection>" entries and produce no record; only
                 // IDs above zero are written.
-                if (Stock.ID > 0)
+                if (cd.ID > 0)
                 {
                     string szSQL = "";
 
                     // Fields are written as name:::value;;; and the name field holds "%%%" in
                     // place of a value.
-                    szSQL += "IncidentClientsInjuredRefId:::" + Stock.ID.ToString() + ";;;";
+                    szSQL += "IncidentClientsInjuredRefId:::" + cd.ID.ToString() + ";;;";
 
                     szSQL += "IncidentClientsInjuredNameId" + ":::" + "%%%" + ";;;";
 
@@ -286,13 +286,13 @@ namespace Care_Logger.Views
                     szOfflineData += ":::60094szSQL=" + App.Encrypt(szSQL);
                 }
             }
-            foreach (ClientDisplay Stock in (ObservableCollection<ClientDisplay>)cbStaffInjured.ItemsSource ?? new ObservableCollection<ClientDisplay>())
+            foreach (ClientDisplay cd in (ObservableCollection<ClientDisplay>)cbStaffInjured.ItemsSource ?? new ObservableCollection<ClientDisplay>())
             {
-                if (Stock.ID > 0)
+                if (cd.ID > 0)
                 {
                     string szSQL = "";
 
-                    szSQL += "IncidentStaffInjuredRefId:::" + Stock.ID.ToString() + ";;;";
+                    szSQL += "IncidentStaffInjuredRefId:::" + cd.ID.ToString() + ";;;";
 
                     szSQL += "IncidentStaffInjuredNameId" + ":::" + "%%%" + ";;;";
 
@@ -341,23 +341,21 @@ namespace Care_Logger.Views
         {
             public CustomCell()
             {
-                var secondName = new Label
+                var lblName = new Label
                 {
                     TextColor = Color.Black,
                     VerticalTextAlignment = TextAlignment.Center
                 };
-                secondName.SetBinding(Label.TextProperty, "Name");
+                lblName.SetBinding(Label.TextProperty, "Name");
 
-                var stackLayout = new StackLayout
+                View = new StackLayout
                 {
                     Orientation = StackOrientation.Horizontal,
                     Children =
                     {
-                        secondName
+                        lblName
                     }
                 };
-
-                View = stackLayout;
             }
         }
     }

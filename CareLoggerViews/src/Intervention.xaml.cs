@@ -204,8 +204,8 @@ namespace Care_Logger.Views
             // The techniques list always holds at least one item once filled: when nothing is
             // selected it holds a single placeholder with ID -1. So a list of exactly one item
             // with ID -1 means no technique was chosen.
-            ObservableCollection<ClientDisplay> szToCheckMethod15 = (ObservableCollection<ClientDisplay>)((cbTechniquesEmployed) as ItemsView<Cell>).ItemsSource;
-            if ((cbPhysicalIntervention.IsToggled) && (szToCheckMethod15.Count == 1) && (szToCheckMethod15[0].ID == -1))
+            ObservableCollection<ClientDisplay> ocTechniques = (ObservableCollection<ClientDisplay>)cbTechniquesEmployed.ItemsSource;
+            if ((cbPhysicalIntervention.IsToggled) && (ocTechniques.Count == 1) && (ocTechniques[0].ID == -1))
             {
                 message = "If an intervention is selected, the techniques used must be filled in.";
                 return false;
@@ -273,24 +273,24 @@ namespace Care_Logger.Views
             String szRetVal;
             szRetVal = "";
 
-            ObservableCollection<ClientDisplay> szToCheckMethod15 = (ObservableCollection<ClientDisplay>)((cbTechniquesEmployed) as ItemsView<Cell>).ItemsSource ?? new ObservableCollection<ClientDisplay>();
+            ObservableCollection<ClientDisplay> ocTechniques = (ObservableCollection<ClientDisplay>)cbTechniquesEmployed.ItemsSource ?? new ObservableCollection<ClientDisplay>();
             // Only real selections are sent. The placeholder has ID -1, so the ID > 0 test skips
             // it, and an empty selection yields an empty string.
-            foreach (ClientDisplay t in szToCheckMethod15)
+            foreach (ClientDisplay t in ocTechniques)
             {
                 if (t.ID > 0)
                 {
                     {
-                        String szToSendErrorString = "";
+                        String szUpdate = "";
 
-                        szToSendErrorString = szToSendErrorString + "InterventionTechniquesXRefRefId:::" + t.ID.ToString() + ";;;";
-                        szToSendErrorString = szToSendErrorString + "InterventionTechniquesXRefNameId:::%%%" + ";;;";
+                        szUpdate = szUpdate + "InterventionTechniquesXRefRefId:::" + t.ID.ToString() + ";;;";
+                        szUpdate = szUpdate + "InterventionTechniquesXRefNameId:::%%%" + ";;;";
                         // Each technique adds its own ":::60107" segment carrying the encrypted
                         // text. For example, selected IDs 4 and 9 give two segments, one after the
                         // other, each holding its own encrypted
                         // "InterventionTechniquesXRefRefId:::" pair.
                         szRetVal = szRetVal + ":::60107" +
-                        "szSQL=" + App.Encrypt(szToSendErrorString);
+                        "szSQL=" + App.Encrypt(szUpdate);
                     }
                 }
             }
@@ -310,8 +310,8 @@ namespace Care_Logger.Views
         {
             szTechniquesEmployedFull = szFull;
             szTechniquesEmployedSelected = szSelected;
-            ObservableCollection<ClientDisplay> szItemsSource = new ObservableCollection<ClientDisplay>();
-            DataTemplate dataTemplate1 = new DataTemplate(typeof(CustomCell));
+            ObservableCollection<ClientDisplay> oc = new ObservableCollection<ClientDisplay>();
+            DataTemplate dt = new DataTemplate(typeof(CustomCell));
             // When szFull is null, the list and template on the page are left as they were.
             if (szFull != null)
             {
@@ -319,32 +319,32 @@ namespace Care_Logger.Views
                 // carries the ID at index 0 and the name at index 1.
                 for (int nCounter = 0; nCounter < szSelected.Length; nCounter++)
                 {
-                    ClientDisplay ii = new ClientDisplay();
+                    ClientDisplay cd = new ClientDisplay();
                     // If the same ID appears more than once in the full list, the last match sets
                     // the name. If there is no match, the name stays unset, but the ID is still
                     // shown and sent.
-                    for (int mmm = 0; mmm < szFull.Length; mmm++)
+                    for (int j = 0; j < szFull.Length; j++)
                     {
-                        if (szFull[mmm][0] == szSelected[nCounter][1])
+                        if (szFull[j][0] == szSelected[nCounter][1])
                         {
-                            ii.Name = szFull[mmm][1];
+                            cd.Name = szFull[j][1];
                         }
                     }
-                    ii.ID = App.mp.Int32Parse(szSelected[nCounter][1]);
-                    szItemsSource.Add(ii);
+                    cd.ID = App.mp.Int32Parse(szSelected[nCounter][1]);
+                    oc.Add(cd);
                 }
                 // The placeholder keeps GetValues' "no techniques" check and OfflineData's ID > 0
                 // filter working when the selection is empty.
                 if (szSelected.Length == 0)
                 {
-                    ClientDisplay ii = new ClientDisplay();
-                    ii.Name = "<No selection>";
-                    ii.ID = -1;
-                    szItemsSource.Add(ii);
+                    ClientDisplay cd = new ClientDisplay();
+                    cd.Name = "<No selection>";
+                    cd.ID = -1;
+                    oc.Add(cd);
                 }
 
-                (cbTechniquesEmployed as ItemsView<Cell>).ItemsSource = szItemsSource;
-                (cbTechniquesEmployed as ItemsView<Cell>).ItemTemplate = dataTemplate1;
+                cbTechniquesEmployed.ItemsSource = oc;
+                cbTechniquesEmployed.ItemTemplate = dt;
             }
         }
 

@@ -144,27 +144,27 @@ namespace Care_Logger.Views
             {
                 for (int i = 0; i < szSelected.Length; i++)
                 {
-                    ClientDisplay n = new ClientDisplay();
+                    ClientDisplay cd = new ClientDisplay();
 
                     for (int j = 0; j < szFull.Length; j++)
                     {
                         if (szFull[j][0] == szSelected[i][1])
-                            n.Name = szFull[j][1];
+                            cd.Name = szFull[j][1];
                     }
 
-                    n.ID = App.mp.Int32Parse(szSelected[i][1]);
+                    cd.ID = App.mp.Int32Parse(szSelected[i][1]);
 
-                    Entries.Add(n);
+                    Entries.Add(cd);
                 }
 
                 // An empty selection shows one placeholder row with ID -1. GetValues treats this
                 // row as incomplete and OfflineData skips it.
                 if (szSelected.Length == 0)
                 {
-                    ClientDisplay n = new ClientDisplay();
-                    n.Name = "<No selection>";
-                    n.ID = -1;
-                    Entries.Add(n);
+                    ClientDisplay cd = new ClientDisplay();
+                    cd.Name = "<No selection>";
+                    cd.ID = -1;
+                    Entries.Add(cd);
                 }
 
                 cbTriggerAntecedent.ItemsSource = Entries;
@@ -187,25 +187,25 @@ namespace Care_Logger.Views
             {
                 for (int i = 0; i < szSelected.Length; i++)
                 {
-                    ClientDisplay n = new ClientDisplay();
+                    ClientDisplay cd = new ClientDisplay();
 
                     for (int j = 0; j < szFull.Length; j++)
                     {
                         if (szFull[j][0] == szSelected[i][1])
-                            n.Name = szFull[j][1];
+                            cd.Name = szFull[j][1];
                     }
 
-                    n.ID = App.mp.Int32Parse(szSelected[i][1]);
+                    cd.ID = App.mp.Int32Parse(szSelected[i][1]);
 
-                    Entries.Add(n);
+                    Entries.Add(cd);
                 }
 
                 if (szSelected.Length == 0)
                 {
-                    ClientDisplay n = new ClientDisplay();
-                    n.Name = "<No selection>";
-                    n.ID = -1;
-                    Entries.Add(n);
+                    ClientDisplay cd = new ClientDisplay();
+                    cd.Name = "<No selection>";
+                    cd.ID = -1;
+                    Entries.Add(cd);
                 }
 
                 cbDeescalationTechniques.ItemsSource = Entries;
@@ -297,7 +297,7 @@ namespace Care_Logger.Views
                 var lblCategory = new Label { TextColor = Color.Black, VerticalTextAlignment = TextAlignment.Center };
                 lblCategory.SetBinding(Label.TextProperty, "Name");
 
-                var st = new StackLayout
+                View = new StackLayout
                 {
                     Orientation = StackOrientation.Horizontal,
                     Children =
@@ -305,7 +305,6 @@ namespace Care_Logger.Views
                         lblCategory,
                     }
                 };
-                View = st;
             }
         }
     }
