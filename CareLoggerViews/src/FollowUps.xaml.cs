@@ -31,8 +31,7 @@ namespace Care_Logger.Views
 
             DateTime dt_n = DateTime.Now;
             DateOccurred.Date = dt_n;
-            TimeSpan ts = dt_n - dt_n.Date;
-            TimeOccurred.Time = ts;
+            TimeOccurred.Time = dt_n - dt_n.Date;
 
             String szSQL = "select WitnessCommentsDate, WitnessCommentsStaffName, WitnessCommentsComments from template_60116 where WitnessCommentsRefId=" + IncidentDetails.m_nID.ToString() + " order by DOC_ID desc ";
             App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60116&szSQL=" + App.Encrypt(szSQL), new Func<string, bool>(this.HandleReturnWitness), new Func<FailData, bool>(this.HandleFail), true, null, IncidentDetails.m_bOffline);
@@ -234,8 +233,7 @@ namespace Care_Logger.Views
 
             for (int i = 0; i < alHtml.Count; i++)
             {
-                emailOrder eo = alHtml[i];
-                HtmlBody += eo.hHtml;
+                HtmlBody += alHtml[i].hHtml;
             }
             szFunction += IncidentDetails.m_IncidentDetails.SendIncidentEmailsFollowUp( HtmlBody) + ":::;;;";
 
@@ -278,8 +276,8 @@ namespace Care_Logger.Views
             int n = 0;
             foreach (string[] row in szEmployeeDetails)
             {
-                string sz1 = row[1] + ", " + row[2];
-                cbName.Items.Add(sz1);
+                string szName = row[1] + ", " + row[2];
+                cbName.Items.Add(szName);
                 if (row[0] == App.mp.szLogID.ToString())
                 {
                     cbName.SelectedIndex = n;
@@ -335,8 +333,7 @@ namespace Care_Logger.Views
             {
                 DateTime dt = DateTime.Parse(ad.Date);
                 DateOccurred.Date = dt;
-                TimeSpan ts = dt - dt.Date;
-                TimeOccurred.Time = ts;
+                TimeOccurred.Time = dt - dt.Date;
             }
             catch
             {
@@ -379,18 +376,17 @@ namespace Care_Logger.Views
             btnSave.IsEnabled = true;
             DateTime dt_n = DateTime.Now;
             DateOccurred.Date = dt_n;
-            TimeSpan ts = dt_n - dt_n.Date;
-            TimeOccurred.Time = ts;
+            TimeOccurred.Time = dt_n - dt_n.Date;
             cbName.Items.Clear();
             if (szEmployeeDetails != null)
             {
                 foreach (string[] row in szEmployeeDetails)
                 {
-                    string sz1 = row[1] + ", " + row[2];
-                    cbName.Items.Add(sz1);
+                    string szName = row[1] + ", " + row[2];
+                    cbName.Items.Add(szName);
                     if (App.mp.szLogID.ToString() == row[0])
                     {
-                        cbName.SelectedItem = sz1;
+                        cbName.SelectedItem = szName;
                         cbName.IsEnabled = false;
                     }
                 }

@@ -127,33 +127,33 @@ public void BrandPage()
 		{
 			public CustomCell()
 			{
-				Label label = new Label();
-				label.TextColor = Color.Black;
-				label.VerticalTextAlignment = TextAlignment.Center;
-				label.HorizontalTextAlignment = TextAlignment.Start;
+				Label staffText = new Label();
+				staffText.TextColor = Color.Black;
+				staffText.VerticalTextAlignment = TextAlignment.Center;
+				staffText.HorizontalTextAlignment = TextAlignment.Start;
 
-				Label label2 = new Label();
-				label2.TextColor = Color.Black;
-				label2.VerticalTextAlignment = TextAlignment.Center;
-				label2.HorizontalTextAlignment = TextAlignment.Center;
+				Label idText = new Label();
+				idText.TextColor = Color.Black;
+				idText.VerticalTextAlignment = TextAlignment.Center;
+				idText.HorizontalTextAlignment = TextAlignment.Center;
 
 
-				Label label4 = new Label();
-				label4.TextColor = Color.Black;
-				label4.VerticalTextAlignment = TextAlignment.Center;
-				label4.HorizontalTextAlignment = TextAlignment.End;
+				Label dateText = new Label();
+				dateText.TextColor = Color.Black;
+				dateText.VerticalTextAlignment = TextAlignment.Center;
+				dateText.HorizontalTextAlignment = TextAlignment.End;
 
-				label.SetBinding(Label.TextProperty, "Staff");
-				label2.SetBinding(Label.TextProperty, "ID");
-				label4.SetBinding(Label.TextProperty, "Date");
+				staffText.SetBinding(Label.TextProperty, "Staff");
+				idText.SetBinding(Label.TextProperty, "ID");
+				dateText.SetBinding(Label.TextProperty, "Date");
 				Grid grid = new Grid();
 				grid.RowDefinitions.Add(new RowDefinition());
 				grid.ColumnDefinitions.Add(new ColumnDefinition());
 				grid.ColumnDefinitions.Add(new ColumnDefinition());
 				grid.ColumnDefinitions.Add(new ColumnDefinition());
-				grid.Children.Add(label4, 0, 0);
-				grid.Children.Add(label2, 1, 0);
-				grid.Children.Add(label, 2, 0);
+				grid.Children.Add(dateText, 0, 0);
+				grid.Children.Add(idText, 1, 0);
+				grid.Children.Add(staffText, 2, 0);
 				View = grid;
 			}
 		}

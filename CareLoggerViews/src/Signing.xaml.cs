@@ -217,7 +217,7 @@ namespace Care_Logger.Views
         {
             if (szIn != null)
             {
-                string szSQL = "";
+                string szIDs = "";
                 szRows = App.mp.getReturnedRows(szIn);
                 if (szRows != null)
                 {
@@ -225,15 +225,15 @@ namespace Care_Logger.Views
                     {
                         if (i == 0)
                         {
-                            szSQL += szRows[i][3];
+                            szIDs += szRows[i][3];
                         }
                         else
                         {
-                            szSQL += "," + szRows[i][3];
+                            szIDs += "," + szRows[i][3];
                         }
                     }
                 }
-                string szSQL2 = "select DOC_ID, StatutoryNotificationsSigningXRefRefId, StatutoryNotificationsSigningXRefNameId from template_60115 where StatutoryNotificationsSigningXRefNameId in (" + szSQL + ")";
+                string szSQL2 = "select DOC_ID, StatutoryNotificationsSigningXRefRefId, StatutoryNotificationsSigningXRefNameId from template_60115 where StatutoryNotificationsSigningXRefNameId in (" + szIDs + ")";
                 App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60115&szSQL=" + App.Encrypt(szSQL2),
                                               new Func<string, bool>(HandleReturn60115),
                                               new Func<FailData, bool>(HandleFail), true, null, IncidentDetails.m_bOffline);
@@ -299,17 +299,17 @@ namespace Care_Logger.Views
                         {
                             if (ad.ID == x60115[2])
                             {
-                                foreach (string[] point in szStatutoryNotificationsFull)
+                                foreach (string[] szNotification in szStatutoryNotificationsFull)
                                 {
-                                    if (point[0] == x60115[1])
+                                    if (szNotification[0] == x60115[1])
                                     {
                                         if (ad.Notifications == "")
                                         {
-                                            ad.Notifications += point[1];
+                                            ad.Notifications += szNotification[1];
                                         }
                                         else
                                         {
-                                            ad.Notifications += ", " + point[1];
+                                            ad.Notifications += ", " + szNotification[1];
                                         }
                                    }
                                 }
@@ -400,8 +400,7 @@ namespace Care_Logger.Views
 
             ObservableCollection<ClientDisplay> Source = new ObservableCollection<ClientDisplay>();
             DataTemplate it = new DataTemplate(typeof(CustomCell2));
-            string[] szDetails = ad.Notifications.Split(',');
-            foreach (string szDet in szDetails)
+            foreach (string szDet in ad.Notifications.Split(','))
             {
                 ClientDisplay cd = new ClientDisplay();
                 cd.Name = szDet.Trim();

@@ -18,8 +18,7 @@ namespace Care_Logger.Views
             InitializeComponent();
             DateTime dtCurrent = DateTime.Now;
             DateOccurred.Date = dtCurrent;
-            TimeSpan t = dtCurrent - dtCurrent.Date;
-            TimeOccurred.Time = t;
+            TimeOccurred.Time = dtCurrent - dtCurrent.Date;
 
             string szSQL = "select IncidentFollowUpDate, IncidentFollowUpEmployee, IncidentFollowUpStaffGrade, IncidentFollowUpAdviceGiven, IncidentFollowUpAction from template_60109 where IncidentFollowUpRefId=" + IncidentDetails.m_nID.ToString() + " order by DOC_ID desc ";
             App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60090&szSQL=" + App.Encrypt(szSQL), HandleReturnFollowUp, HandleFail, true,null,IncidentDetails.m_bOffline);
@@ -72,13 +71,13 @@ namespace Care_Logger.Views
                 if (szWork != null)
                     for (int nI = 0; nI < szWork.Length; nI++)
                     {
-                        FollowUp areaD = new FollowUp();
-                        areaD.Date = szWork[nI][0];
-                        areaD.Name = szWork[nI][1];
-                        areaD.Grade = szWork[nI][2];
-                        areaD.AdviceGiven = szWork[nI][3];
-                        areaD.Action = szWork[nI][4];
-                        fu.Add(areaD);
+                        FollowUp followUp = new FollowUp();
+                        followUp.Date = szWork[nI][0];
+                        followUp.Name = szWork[nI][1];
+                        followUp.Grade = szWork[nI][2];
+                        followUp.AdviceGiven = szWork[nI][3];
+                        followUp.Action = szWork[nI][4];
+                        fu.Add(followUp);
 
                     }
             }
@@ -148,41 +147,41 @@ namespace Care_Logger.Views
             }
             // The shown list goes back to its own order.
             areas.Reverse();
-            foreach (FollowUp areaD in fu)
+            foreach (FollowUp followUp in fu)
             {
                 string emHtml1 = "";
                 emHtml1 += "<tr>";
                 emHtml1 += "<td>Advice Given:";
                 emHtml1 += "</td>";
-                emHtml1 += "<td>" + WebUtility.HtmlEncode(areaD.AdviceGiven);
+                emHtml1 += "<td>" + WebUtility.HtmlEncode(followUp.AdviceGiven);
                 emHtml1 += "</td>";
                 emHtml1 += "</tr>";
                 emHtml1 += "<tr>";
                 emHtml1 += "<td>Action:";
                 emHtml1 += "</td>";
-                emHtml1 += "<td>" + WebUtility.HtmlEncode(areaD.Action);
+                emHtml1 += "<td>" + WebUtility.HtmlEncode(followUp.Action);
                 emHtml1 += "</td>";
                 emHtml1 += "</tr>";
                 emHtml1 += "<tr>";
                 emHtml1 += "<td>Staff Name:";
                 emHtml1 += "</td>";
-                emHtml1 += "<td>" + WebUtility.HtmlEncode(areaD.Name);
+                emHtml1 += "<td>" + WebUtility.HtmlEncode(followUp.Name);
                 emHtml1 += "</td>";
                 emHtml1 += "</tr>";
                 emHtml1 += "<tr>";
                 emHtml1 += "<td>Date:<p></p>";
                 emHtml1 += "</td>";
-                emHtml1 += "<td>" + WebUtility.HtmlEncode(areaD.Date) + "<p></p>";
+                emHtml1 += "<td>" + WebUtility.HtmlEncode(followUp.Date) + "<p></p>";
                 emHtml1 += "</td>";
                 emHtml1 += "</tr>";
-                DateTime dt = DateTime.Parse(areaD.Date);
+                DateTime dt = DateTime.Parse(followUp.Date);
                 bool bInserted = false;
                 for (int nI = 0; nI < emOrder.Count; nI++)
                 {
                     if (emOrder[nI].dt < dt)
                     {
                         emailOrder order = new emailOrder();
-                        order.dt = DateTime.Parse(areaD.Date);
+                        order.dt = DateTime.Parse(followUp.Date);
                         order.hHtml = emHtml1;
                         emOrder.Insert(nI, order);
                         bInserted = true;
@@ -192,25 +191,24 @@ namespace Care_Logger.Views
                 if (!bInserted)
                 {
                     emailOrder order = new emailOrder();
-                    order.dt = DateTime.Parse(areaD.Date);
+                    order.dt = DateTime.Parse(followUp.Date);
                     order.hHtml = emHtml1;
                     emOrder.Add(order);
                 }
             }
             for(int nI=0;nI<emOrder.Count;nI++)
             {
-                emailOrder order = emOrder[nI];
-                emHtml += order.hHtml;
+                emHtml += emOrder[nI].hHtml;
             }
             szSQL += IncidentDetails.m_IncidentDetails.SendIncidentEmailsFollowUp(emHtml) + ":::;;;";
 
             if (Incidents.m_bOffline)
             {
-                string szECS = "";
+                string szExisting = "";
                 if (Application.Current.Properties.ContainsKey("AddIncident"))
-                    szECS = Application.Current.Properties["AddIncident"] as string;
-                szECS += szSQL;
-                Application.Current.Properties["AddIncident"] = szECS;
+                    szExisting = Application.Current.Properties["AddIncident"] as string;
+                szExisting += szSQL;
+                Application.Current.Properties["AddIncident"] = szExisting;
                 return;
             }
             else
@@ -240,8 +238,8 @@ namespace Care_Logger.Views
             int nPos = 0;
             foreach (string[] s in szEmployeeDetails)
             {
-                string szNo = s[1] + ", " + s[2];
-                cbName.Items.Add(szNo);
+                string szName = s[1] + ", " + s[2];
+                cbName.Items.Add(szName);
                 if (s[0] == App.mp.szLogID.ToString())
                 {
                     cbName.SelectedIndex = nPos;
@@ -285,14 +283,12 @@ namespace Care_Logger.Views
         }
         void cbJobSheet_SelectionChanged(System.Object sender, System.EventArgs e)
         {
-            ItemTappedEventArgs i = (ItemTappedEventArgs)e;
-            AreaDisplay areaD = (AreaDisplay)i.Item;
+            AreaDisplay areaD = (AreaDisplay)((ItemTappedEventArgs)e).Item;
             try
             {
                 DateTime dt = (DateTime.Parse(areaD.Date));
                 DateOccurred.Date = dt;
-                TimeSpan t = dt - dt.Date;
-                TimeOccurred.Time = t;
+                TimeOccurred.Time = dt - dt.Date;
             }
             catch { }
             int nPos = 0;
@@ -313,16 +309,15 @@ namespace Care_Logger.Views
             btnSave.IsEnabled = true;
             DateTime dtCurrent = DateTime.Now;
             DateOccurred.Date = dtCurrent;
-            TimeSpan t = dtCurrent - dtCurrent.Date;
-            TimeOccurred.Time = t;
+            TimeOccurred.Time = dtCurrent - dtCurrent.Date;
             cbName.Items.Clear();
             foreach (string[] s in szEmployeeDetails ?? new string[0][])
             {
-                string szNo = s[1] + ", " + s[2];
-                cbName.Items.Add(szNo);
+                string szName = s[1] + ", " + s[2];
+                cbName.Items.Add(szName);
                 if (App.mp.szLogID.ToString() == s[0])
                 {
-                    cbName.SelectedItem = szNo;
+                    cbName.SelectedItem = szName;
                     cbName.IsEnabled = false;
                 }
             }

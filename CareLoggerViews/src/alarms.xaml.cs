@@ -93,7 +93,7 @@ namespace Care_Logger.Views
             {
                 string[][] rows = App.mp.getReturnedRows(szIn);
 
-                List<TaskDisplay> alarmsDisplay = new List<TaskDisplay>();
+                List<TaskDisplay> tasksDisplay = new List<TaskDisplay>();
 
                 var cellTemplate = new DataTemplate(typeof(CustomCellTask));
 
@@ -103,16 +103,16 @@ namespace Care_Logger.Views
                     // action, at).
                     foreach (string[] r in rows)
                     {
-                        TaskDisplay ad = new TaskDisplay();
+                        TaskDisplay td = new TaskDisplay();
 
-                        ad.Client = r[0];
-                        ad.Action = r[1];
-                        ad.At = r[2];
+                        td.Client = r[0];
+                        td.Action = r[1];
+                        td.At = r[2];
 
-                        alarmsDisplay.Add(ad);
+                        tasksDisplay.Add(td);
                     }
 
-                    cbAreas.ItemsSource = alarmsDisplay;
+                    cbAreas.ItemsSource = tasksDisplay;
                     cbAreas.ItemTemplate = cellTemplate;
                 }
             }

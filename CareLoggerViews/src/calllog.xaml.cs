@@ -29,19 +29,19 @@ namespace Care_Logger.Views
             FromTime.Time = new TimeSpan(now.Hour, now.Minute, now.Second);
 
             // Get data records
-            string az = "'";
+            string szAreas = "'";
             foreach (string s in App.mp.selectedAreas)
             {
-                az = az + s + "','";
+                szAreas = szAreas + s + "','";
             }
 
-            if (az.Length > 2)
+            if (szAreas.Length > 2)
             {
-                az = az.Substring(0, az.Length - 2);
+                szAreas = szAreas.Substring(0, szAreas.Length - 2);
             }
 
-            App.mp.CallServerFunctionRetry(this, "AndroidDataInArea?szAreas=" + az, HandleReturn, HandleFail, true);
-            App.mp.CallServerFunctionRetry(this, "AndroidStaffDataInArea?szAreas=" + az, HandleReturnEmp, HandleFail, true);
+            App.mp.CallServerFunctionRetry(this, "AndroidDataInArea?szAreas=" + szAreas, HandleReturn, HandleFail, true);
+            App.mp.CallServerFunctionRetry(this, "AndroidStaffDataInArea?szAreas=" + szAreas, HandleReturnEmp, HandleFail, true);
             App.mp.CallServerFunctionRetry(this, "GetSQLData?TID=60089&szSQL=" + App.Encrypt("select CallLogCodeDescription from TEMPLATE_60089 order by CallLogCodeDescription"), HandleType, HandleFail, true);
         }
 
@@ -64,12 +64,12 @@ namespace Care_Logger.Views
                 Application.Current.Properties["Employee"] = szEmpRows [cbEmployees.SelectedIndex] [1];
                 string dtDate = DateFrom.Date.ToString("yyyy-MM-dd ")+FromTime.Time.ToString("c");
                 string logDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                string sz = "0";
+                string szActioned = "0";
                 if (swActioned.IsToggled)
                 {
-                    sz = "1";
+                    szActioned = "1";
                 }
-                App.mp.CallServerFunctionRetryOff(this, "MultiInsertCallLog?client=" + App.Encrypt(szClientRows[cbClients.SelectedIndex][0]) + "&clientid=" + App.Encrypt(szClientRows[cbClients.SelectedIndex][1]) + "&staff=" + App.Encrypt(szEmpRows[cbEmployees.SelectedIndex][0]) + "&staffid=" + App.Encrypt(szEmpRows[cbEmployees.SelectedIndex][1]) + "&dtOccurred=" + App.Encrypt(dtDate) + "&dtLogged=" + App.Encrypt(logDate) + "&note=" + App.Encrypt(tbNotes.Text) + "&actioned=" + App.Encrypt(sz) + "&user=" + App.Encrypt(App.mp.m_szLastUser) + "&type=" + App.Encrypt(szTypeRows[cbType.SelectedIndex][0]), HandleSave, App.mp.HandleSendFail, true, "SavedRecord", false);
+                App.mp.CallServerFunctionRetryOff(this, "MultiInsertCallLog?client=" + App.Encrypt(szClientRows[cbClients.SelectedIndex][0]) + "&clientid=" + App.Encrypt(szClientRows[cbClients.SelectedIndex][1]) + "&staff=" + App.Encrypt(szEmpRows[cbEmployees.SelectedIndex][0]) + "&staffid=" + App.Encrypt(szEmpRows[cbEmployees.SelectedIndex][1]) + "&dtOccurred=" + App.Encrypt(dtDate) + "&dtLogged=" + App.Encrypt(logDate) + "&note=" + App.Encrypt(tbNotes.Text) + "&actioned=" + App.Encrypt(szActioned) + "&user=" + App.Encrypt(App.mp.m_szLastUser) + "&type=" + App.Encrypt(szTypeRows[cbType.SelectedIndex][0]), HandleSave, App.mp.HandleSendFail, true, "SavedRecord", false);
             }
         }   
 

@@ -88,8 +88,7 @@ namespace Care_Logger.Views {
                             {
                                 if (xele2.Name == "tr")
                                 {
-                                    RowDefinition rowDefinition = new RowDefinition { Height = new GridLength(1, GridUnitType.Star) };
-                                    grid.RowDefinitions.Add(rowDefinition);
+                                    grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
                                     int colcount = 0;
                                     // Descendants() also matches td elements inside nested tables,
@@ -98,9 +97,9 @@ namespace Care_Logger.Views {
                                     {
                                         if (xele3.Name == "td")
                                         {
-                                            StackLayout grid2 = new StackLayout();
+                                            StackLayout slCell = new StackLayout();
                                             Label label = new Label();
-                                            grid2.BackgroundColor = Color.White;
+                                            slCell.BackgroundColor = Color.White;
                                             label.TextColor = Color.Black;
                                             label.BackgroundColor = Color.White;
                                             label.Margin = new Thickness(2);
@@ -119,26 +118,22 @@ namespace Care_Logger.Views {
                                             if (rowcount == 0) { 
                                                 if (colcount == 0)
                                                 {
-                                                    ColumnDefinition coldef = new ColumnDefinition { Width = new GridLength(100, GridUnitType.Absolute) };
-                                                    grid.ColumnDefinitions.Add(coldef);
+                                                    grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(100, GridUnitType.Absolute) });
                                                 }
                                                 else if (colcount == 1)
                                                 {
-                                                    ColumnDefinition coldef = new ColumnDefinition { Width = new GridLength(100, GridUnitType.Absolute) };
-                                                    grid.ColumnDefinitions.Add(coldef);
+                                                    grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(100, GridUnitType.Absolute) });
                                                 }
                                                 else if (colcount == 6)
                                                 {
                                                     // The seventh cell (index 6) gets 300 units; every
                                                     // other column gets 100, so a seven-column table is
                                                     // 900 units wide plus spacing.
-                                                    ColumnDefinition coldef = new ColumnDefinition { Width = new GridLength(300, GridUnitType.Absolute) };
-                                                    grid.ColumnDefinitions.Add(coldef);
+                                                    grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(300, GridUnitType.Absolute) });
                                                 }
                                                 else
                                                 {
-                                                    ColumnDefinition coldef = new ColumnDefinition { Width = new GridLength(100, GridUnitType.Absolute) };
-                                                    grid.ColumnDefinitions.Add(coldef);
+                                                    grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(100, GridUnitType.Absolute) });
                                                 }
                                             }
                                             label.VerticalTextAlignment = TextAlignment.Center;
@@ -148,9 +143,9 @@ namespace Care_Logger.Views {
                                             // Value joins the text of all child nodes, so markup
                                             // inside a cell is flattened to plain text.
                                             label.Text = xele3.Value;
-                                            grid2.Children.Add(label);
+                                            slCell.Children.Add(label);
 
-                                            grid.Children.Add(grid2, colcount, rowcount);
+                                            grid.Children.Add(slCell, colcount, rowcount);
                                             colcount++;
                                         }
                                     }

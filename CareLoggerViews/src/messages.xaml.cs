@@ -196,7 +196,7 @@ namespace Care_Logger.Views
 						int l = 0;
 
 						String szAct = "No";
-						String szAge = "0";
+						String szMessID = "0";
 						String szWho = "0";
 						String szType = "General Message";
 
@@ -224,7 +224,7 @@ namespace Care_Logger.Views
 							else if (k == 6)
 							{
 								k++;
-								szAge = szWord;
+								szMessID = szWord;
 							}
 							else
 							{
@@ -327,7 +327,7 @@ namespace Care_Logger.Views
 
 						// The button carries the message ID and type. The handler reads them back
 						// from the sender rather than from the loop variables.
-						op.szTag = szAge;
+						op.szTag = szMessID;
 						op.szType = szType;
 
 						op.Text = "Action";
@@ -370,7 +370,7 @@ namespace Care_Logger.Views
 
 						op = new MyButton();
 
-						op.szTag = szAge;
+						op.szTag = szMessID;
 						op.szType = szType;
 
 						op.Text = "Clear";

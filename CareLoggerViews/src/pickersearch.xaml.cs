@@ -53,7 +53,7 @@ namespace Care_Logger.Views
             {
                 // Case-insensitive substring match; the first item containing the typed text wins.
                 // An empty box matches item 0. No match leaves the selection unchanged.
-                if (x.ToString().ToLower().IndexOf(tbID.Text.ToLower()) != -1)
+                if (x.ToLower().IndexOf(tbID.Text.ToLower()) != -1)
                 {
                     cbPick.SelectedIndex = index;
                     return;
