@@ -12,7 +12,7 @@ namespace Care_Logger.Views
     bool m_bOffline;
     string m_szSite = "";
     string m_szID = "";
-    string[][] szEvaluationsRows;
+    string[][] szAccidentRows;
 
     public Accidents(string szID, string szSite, bool bOffline)
     {
@@ -47,14 +47,14 @@ namespace Care_Logger.Views
       // A null reply leaves the picker as it was, with no placeholder or accident list.
       if (szIn != null)
       {
-        szEvaluationsRows = App.mp.getReturnedRows(szIn);
+        szAccidentRows = App.mp.getReturnedRows(szIn);
         cbAccidents.Items.Clear();
         // The placeholder sits at index 0, so each row's first column lands one index higher than
         // its row.
         cbAccidents.Items.Add("<Select Accident>");
         cbAccidents.SelectedIndex = 0;
 
-        foreach (string[] s in szEvaluationsRows)
+        foreach (string[] s in szAccidentRows)
           cbAccidents.Items.Add(s[0]);
       }
       return (true);

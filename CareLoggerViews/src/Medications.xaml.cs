@@ -29,7 +29,7 @@ namespace Care_Logger.Views
         private string m_szSite = "";
         private string m_szID = "";
         bool m_bOffline;
-        String[][] szEvaluationsRows;
+        String[][] szMedicationRows;
 
         public Medications ( string szID , string szSite , bool bOffline)
         {
@@ -45,7 +45,7 @@ namespace Care_Logger.Views
 
             // The cache key includes the ID, for example "Medication42", so each service user's
             // list is stored separately for offline use.
-            App.mp.CallServerFunctionRetryOff((ContentPage)(this), "WindowsCEMedication?nID="+szID, this.HandleReturn, this.HandleFail, true, "Medication"+szID, m_bOffline);
+            App.mp.CallServerFunctionRetryOff(this, "WindowsCEMedication?nID="+szID, this.HandleReturn, this.HandleFail, true, "Medication"+szID, m_bOffline);
 
             NavigationPage.SetHasBackButton(this, false);
 
@@ -74,10 +74,10 @@ namespace Care_Logger.Views
                 return true;
             }
 
-            szEvaluationsRows = App.mp.getReturnedRows(szIn);
+            szMedicationRows = App.mp.getReturnedRows(szIn);
             cbMedications.Items.Clear();
 
-            foreach (String[] row in szEvaluationsRows)
+            foreach (String[] row in szMedicationRows)
             {
                 cbMedications.Items.Add(row[0]);
             }
@@ -96,7 +96,7 @@ namespace Care_Logger.Views
             }
             // Matching is by name, so when two rows share a name the last one wins both the
             // selection and the notes.
-            foreach (String[] row in szEvaluationsRows)
+            foreach (String[] row in szMedicationRows)
             {
                 if (szSelected == row[0])
                 {
@@ -120,7 +120,7 @@ namespace Care_Logger.Views
             {
                 cbMedications.SelectedIndex = 0;
                 String txt = "";
-                foreach (String s in szEvaluationsRows[0])
+                foreach (String s in szMedicationRows[0])
                 {
                     txt = txt + s + "\r\n";
                 }
@@ -140,7 +140,7 @@ namespace Care_Logger.Views
             {
                 // Column 0 of each row is the medication name, and it is stored as the remembered
                 // choice for all Medications pages, not per service user.
-                Application.Current.Properties["Medications"] = szEvaluationsRows[cbMedications.SelectedIndex][0];
+                Application.Current.Properties["Medications"] = szMedicationRows[cbMedications.SelectedIndex][0];
                 SelectItem();
             }
         }

@@ -638,7 +638,7 @@ namespace Care_Logger.Views
                                                     }
                                                     else
                                                     {
-                                                        NotesButton live = new NotesButton();
+                                                        NotesButton bb = new NotesButton();
                                                         opts oo = new opts();
                                                         if (bNote)
                                                         {
@@ -646,28 +646,28 @@ namespace Care_Logger.Views
                                                             // their opts. Button_Clicked opens the comment page
                                                             // only when the note is set, and Save reads the
                                                             // notes from it.
-                                                            live.note = oo;
+                                                            bb.note = oo;
                                                         }
                                                         else
                                                         {
-                                                            live.note = null;
+                                                            bb.note = null;
                                                         }
-                                                        live.BackgroundColor = Color.White;
-                                                        live.TextColor = Color.Black;
+                                                        bb.BackgroundColor = Color.White;
+                                                        bb.TextColor = Color.Black;
                                                         if (iss.lastOption == szDesc && szDesc != "" && bClearDD == false)
                                                         {
-                                                            live.BackgroundColor = Color.FromHex(App.mp.m_szColour);
-                                                            live.TextColor = Color.FromHex(App.mp.m_szTextColour);
+                                                            bb.BackgroundColor = Color.FromHex(App.mp.m_szColour);
+                                                            bb.TextColor = Color.FromHex(App.mp.m_szTextColour);
                                                            
                                                         }
-                                                        live.Text = szDesc + szAlarm;
-                                                        live.HorizontalOptions = LayoutOptions.FillAndExpand;
-                                                        live.WidthRequest = 1000;
-                                                        live.BorderWidth = 1;
-                                                        live.BorderColor = Color.Black;
-                                                        live.Clicked += Button_Clicked;
+                                                        bb.Text = szDesc + szAlarm;
+                                                        bb.HorizontalOptions = LayoutOptions.FillAndExpand;
+                                                        bb.WidthRequest = 1000;
+                                                        bb.BorderWidth = 1;
+                                                        bb.BorderColor = Color.Black;
+                                                        bb.Clicked += Button_Clicked;
 
-                                                        myGrid.Children.Add(live, myCount, 0);
+                                                        myGrid.Children.Add(bb, myCount, 0);
                                                         myCount++;
                                                     }
                                                 }
