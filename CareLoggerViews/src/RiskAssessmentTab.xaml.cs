@@ -303,15 +303,15 @@ namespace Care_Logger.Views
                 // template has a comment column.
                 if (bCommentVisible == false)
                 {
-                    DataTemplate m_dataTemplate = new DataTemplate(typeof(CustomCell));
+                    DataTemplate dataTemplate = new DataTemplate(typeof(CustomCell));
                     this.cbItems.ItemsSource = areas;
-                    this.cbItems.ItemTemplate = m_dataTemplate;
+                    this.cbItems.ItemTemplate = dataTemplate;
                 }
                 else
                 {
-                    DataTemplate m_dataTemplate = new DataTemplate(typeof(CustomCellComments));
+                    DataTemplate dataTemplate = new DataTemplate(typeof(CustomCellComments));
                     this.cbItems.ItemsSource = areas;
-                    this.cbItems.ItemTemplate = m_dataTemplate;
+                    this.cbItems.ItemTemplate = dataTemplate;
                 }
             }
         }
@@ -362,11 +362,11 @@ namespace Care_Logger.Views
         }
         private void btnSave_Clicked(object sender, EventArgs e)
         {
-            string szItems = "";
-            string szURL1 = RiskAssessments.GetItems(ref szItems);
+            string szComments = "";
+            string szData = RiskAssessments.GetItems(ref szComments);
             // Every value except the IDs goes through App.Encrypt before it is put in the query
             // string. The date is formatted as yyyy-MM-dd HH:mm:ss in device-local time.
-            App.mp.CallServerFunctionRetryOff(this, "AndroidRASave?nID=" + m_szID + "&CardName=" + App.Encrypt(m_szProblem) + "&CardRef=" + m_nEvalID.ToString() + "&StaffName=" + App.Encrypt(App.mp.m_szLastUser) + "&Date=" + App.Encrypt(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")) + "&Items=" + App.Encrypt(szURL1) + "&Comment=" + App.Encrypt(szItems), this.HandleSave, this.HandleSendFail, true, "SavedRecord", m_bOffline);
+            App.mp.CallServerFunctionRetryOff(this, "AndroidRASave?nID=" + m_szID + "&CardName=" + App.Encrypt(m_szProblem) + "&CardRef=" + m_nEvalID.ToString() + "&StaffName=" + App.Encrypt(App.mp.m_szLastUser) + "&Date=" + App.Encrypt(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")) + "&Items=" + App.Encrypt(szData) + "&Comment=" + App.Encrypt(szComments), this.HandleSave, this.HandleSendFail, true, "SavedRecord", m_bOffline);
         }
 
         /// <summary>

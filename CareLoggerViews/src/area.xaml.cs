@@ -47,16 +47,16 @@ namespace Care_Logger.Views
                 for (int n = 0; n < App.mp.selectedAreas.Count; n++)
                 {
                     string a = App.mp.selectedAreas[n];
-                    bool bTrue = false;
+                    bool bInAreaRows = false;
                     for (int m = 0; m < App.szAreaRows.Count; m++)
                     {
                         if (App.szAreaRows[m] == a)
                         {
-                            bTrue = true;
+                            bInAreaRows = true;
                         }
                     }
 
-                    if (bTrue)
+                    if (bInAreaRows)
                     {
                         if (szAreas.IndexOf(";;;" + a + ";;;") == -1) szAreas += a + ";;;";
                     }

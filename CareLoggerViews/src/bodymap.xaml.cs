@@ -193,13 +193,13 @@ namespace Care_Logger.Views
             }
             img.Margin = 0;
 
-            var coolAlertTapped = new TapGestureRecognizer();
+            var areaTapped = new TapGestureRecognizer();
             // The sender is the tapped bodymapobject, so the notes page receives that area's id,
             // name and note list.
-            coolAlertTapped.Tapped += (s, e) => {
+            areaTapped.Tapped += (s, e) => {
                 Navigation.PushAsync(new bodymapnotes(m_szID,m_szClient,(bodymapobject)s));
             };
-            img.GestureRecognizers.Add(coolAlertTapped);
+            img.GestureRecognizers.Add(areaTapped);
 
             // x is the column and y is the row of the top-left cell. width and height are column
             // and row spans, not pixels. For example, (3, 3, 2, 3) covers columns 3 to 4 and rows

@@ -115,19 +115,19 @@ namespace Care_Logger.Views
 
                     Label lbl4 = new Label();
                     lbl4.TextColor = Color.Black;
-                    string szTest = "";
+                    string szComments = "";
 
                     foreach (var szItem in szBodyMapComments)
                     {
                         if (szItem[3] == ni.getNoteId().ToString())
                         {
-                            szTest = szTest + szItem[0] + " - " + szItem[2] + "\r\n";
+                            szComments = szComments + szItem[0] + " - " + szItem[2] + "\r\n";
                         }
                     }
                     // The joined comments are stored on the note as well as shown, one "[0] - [2]"
                     // line per match, each ending in CRLF.
-                    ni.setLastComment(szTest);
-                    lbl4.Text = szTest;
+                    ni.setLastComment(szComments);
+                    lbl4.Text = szComments;
                     og.Children.Add(lbl4, 1, 0);
 
                     var pad = new StackLayout
@@ -262,10 +262,9 @@ namespace Care_Logger.Views
                 string szOut = "";
                 if (ni.edt != null && ni.edt.Text != null && ni.edt.Text != "")
                 {
-                    DateTime dt = DateTime.Now;
                     // Record format is text:::user:::timestamp;;; with the timestamp in yyyy-MM-dd
                     // HH:mm:ss.
-                    szOut = szOut + ni.edt.Text + ":::" + App.mp.m_szLastUser + ":::" + dt.ToString("yyyy-MM-dd HH:mm:ss") + ";;;";
+                    szOut = szOut + ni.edt.Text + ":::" + App.mp.m_szLastUser + ":::" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ";;;";
                 }
 
                 string szURLString = "AndroidBodyMapSaveComments?nID=" + ni.getNoteId().ToString() + "&szComments=" + App.Encrypt(szOut);

@@ -51,16 +51,16 @@ namespace Care_Logger.Views
 
                 foreach (string[] szRow in App.mp.getReturnedRows(szIn))
                 {
-                    MyButton bgrid = new MyButton();
-                    bgrid.Text = szRow[0];
-                    bgrid.HorizontalOptions = LayoutOptions.Fill;
-                    bgrid.BackgroundColor = Color.FromHex(App.mp.m_szColour);
-                    bgrid.TextColor = Color.FromHex(App.mp.m_szTextColour);
+                    MyButton bt = new MyButton();
+                    bt.Text = szRow[0];
+                    bt.HorizontalOptions = LayoutOptions.Fill;
+                    bt.BackgroundColor = Color.FromHex(App.mp.m_szColour);
+                    bt.TextColor = Color.FromHex(App.mp.m_szTextColour);
                     // The description is both the button label and the key used to fetch the
                     // attachment.
-                    bgrid.szTag = szRow[0];
-                    bgrid.Clicked += Bt_Clicked;
-                    cbAreas.Children.Add(bgrid);
+                    bt.szTag = szRow[0];
+                    bt.Clicked += Bt_Clicked;
+                    cbAreas.Children.Add(bt);
                 }
             }
             return true;
