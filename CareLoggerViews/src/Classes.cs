@@ -5,8 +5,6 @@ using Xamarin.Forms;
 
 namespace Care_Logger.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-
     public class JobFunctionPermission
     {
         public int ID;

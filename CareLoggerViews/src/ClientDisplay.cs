@@ -3,10 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Care_Logger.Views
 {
-    /// <summary>
-    /// Compiles the view's XAML at build time, reporting markup errors then rather than at runtime.
-    /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     internal class ClientDisplay
     {
         /// <summary>

@@ -31,7 +31,6 @@ namespace Care_Logger.Views
             {
                 DateTime dtNow = System.DateTime.Now;
                 DateOccurred.Date = dtNow;
-                System.TimeSpan time = dtNow - dtNow.Date;
                 HourOccurred.Text = "";
                 MinuteOccurred.Text = "";
                 mainPanel.IsEnabled = true;
@@ -89,8 +88,8 @@ namespace Care_Logger.Views
             // The hour and minute are zero-padded to two digits, so "7" and "5" become "07:05". A
             // trailing space separates the date from the time.
             return DateOccurred.Date.ToString("dd/MM/yyyy ")
-                + ((double)App.mp.Int32Parse(HourOccurred.Text)).ToString("00") + ":" 
-                + ((double)App.mp.Int32Parse(MinuteOccurred.Text)).ToString("00");
+                + App.mp.Int32Parse(HourOccurred.Text).ToString("00") + ":" 
+                + App.mp.Int32Parse(MinuteOccurred.Text).ToString("00");
         }
 
         public string GetDateOnly()
@@ -100,8 +99,8 @@ namespace Care_Logger.Views
 
         public string GetTimeOnly()
         {
-            return ((double)App.mp.Int32Parse(HourOccurred.Text)).ToString("00") + ":"
-                + ((double)App.mp.Int32Parse(MinuteOccurred.Text)).ToString("00");
+            return App.mp.Int32Parse(HourOccurred.Text).ToString("00") + ":"
+                + App.mp.Int32Parse(MinuteOccurred.Text).ToString("00");
         }
 
         public string GetMonthOnly()
@@ -156,11 +155,11 @@ namespace Care_Logger.Views
             // order for display. For example, 5 March 2024 at 9:07 is stored as "2024-03-05 09:07"
             // and shown as "05/03/2024 09:07".
             IncidentDetails.m_IncidentDetails.szVals.Add(DateOccurred.Date.ToString("yyyy-MM-dd ")
-                + ((double)App.mp.Int32Parse(HourOccurred.Text)).ToString("00") + ":"
-                + ((double)App.mp.Int32Parse(MinuteOccurred.Text)).ToString("00"));
+                + App.mp.Int32Parse(HourOccurred.Text).ToString("00") + ":"
+                + App.mp.Int32Parse(MinuteOccurred.Text).ToString("00"));
             m_szDate = DateOccurred.Date.ToString("dd/MM/yyyy ")
-                + ((double)App.mp.Int32Parse(HourOccurred.Text)).ToString("00") + ":"
-                + ((double)App.mp.Int32Parse(MinuteOccurred.Text)).ToString("00");
+                + App.mp.Int32Parse(HourOccurred.Text).ToString("00") + ":"
+                + App.mp.Int32Parse(MinuteOccurred.Text).ToString("00");
 
             IncidentDetails.m_IncidentDetails.szCols.Add("spIncidentMemberofPublic");
             IncidentDetails.m_IncidentDetails.szVals.Add(tbMemberofPublic.Text);

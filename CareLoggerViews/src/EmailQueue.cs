@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Care_Logger.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public class EmailQueue
     {
         public int DOC_ID;

@@ -34,13 +34,13 @@ namespace Care_Logger.Views
             TimeOccurred.Time = dt_n - dt_n.Date;
 
             String szSQL = "select WitnessCommentsDate, WitnessCommentsStaffName, WitnessCommentsComments from template_60116 where WitnessCommentsRefId=" + IncidentDetails.m_nID.ToString() + " order by DOC_ID desc ";
-            App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60116&szSQL=" + App.Encrypt(szSQL), new Func<string, bool>(this.HandleReturnWitness), new Func<FailData, bool>(this.HandleFail), true, null, IncidentDetails.m_bOffline);
+            App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60116&szSQL=" + App.Encrypt(szSQL), this.HandleReturnWitness, this.HandleFail, true, null, IncidentDetails.m_bOffline);
 
             szSQL = "select IncidentFollowUpDate, IncidentFollowUpEmployee, IncidentFollowUpStaffGrade, IncidentFollowUpAdviceGiven, IncidentFollowUpAction from template_60109 where IncidentFollowUpRefId=" + IncidentDetails.m_nID.ToString() + " order by DOC_ID ";
-            App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60090&szSQL=" + App.Encrypt(szSQL), new Func<string, bool>(this.HandleReturn), new Func<FailData, bool>(this.HandleFail), true, null, IncidentDetails.m_bOffline);
+            App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60090&szSQL=" + App.Encrypt(szSQL), this.HandleReturn, this.HandleFail, true, null, IncidentDetails.m_bOffline);
 
             szSQL = "select DOC_ID, CARERSSurname, CARERSFirstName from template_1006 where CARERSFormerResident=0 and DOC_ID>0 order by CARERSSurname, CARERSFirstName ";
-            App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=1006&szSQL=" + App.Encrypt(szSQL), new Func<string, bool>(this.HandleReturn1006), new Func<FailData, bool>(this.HandleFail), true, null, IncidentDetails.m_bOffline);
+            App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=1006&szSQL=" + App.Encrypt(szSQL), this.HandleReturn1006, this.HandleFail, true, null, IncidentDetails.m_bOffline);
 
             cbGrade.Items.Add("Registered Manager");
             cbGrade.Items.Add("Deputy Manager");
@@ -250,7 +250,7 @@ namespace Care_Logger.Views
             }
             else
             {
-                App.mp.CallServerFunctionRetryOff(this, szFunction, new Func<string, bool>(this.HandleSave60109), new Func<FailData, bool>(this.HandleSendFail), true, "SavedRecord", IncidentDetails.m_bOffline);
+                App.mp.CallServerFunctionRetryOff(this, szFunction, this.HandleSave60109, this.HandleSendFail, true, "SavedRecord", IncidentDetails.m_bOffline);
             }
         }
 

@@ -281,16 +281,16 @@ namespace Care_Logger.Views
                 if (t.ID > 0)
                 {
                     {
-                        String szUpdate = "";
+                        String szSQL = "";
 
-                        szUpdate = szUpdate + "InterventionTechniquesXRefRefId:::" + t.ID.ToString() + ";;;";
-                        szUpdate = szUpdate + "InterventionTechniquesXRefNameId:::%%%" + ";;;";
+                        szSQL = szSQL + "InterventionTechniquesXRefRefId:::" + t.ID.ToString() + ";;;";
+                        szSQL = szSQL + "InterventionTechniquesXRefNameId:::%%%" + ";;;";
                         // Each technique adds its own ":::60107" segment carrying the encrypted
                         // text. For example, selected IDs 4 and 9 give two segments, one after the
                         // other, each holding its own encrypted
                         // "InterventionTechniquesXRefRefId:::" pair.
                         szRetVal = szRetVal + ":::60107" +
-                        "szSQL=" + App.Encrypt(szUpdate);
+                        "szSQL=" + App.Encrypt(szSQL);
                     }
                 }
             }

@@ -84,13 +84,13 @@ namespace Care_Logger.Views
 
             string szSQL = "select DOC_ID, CARERSSurname, CARERSFirstName from template_1006 where CARERSFormerResident=0 and DOC_ID>0 order by CARERSSurname, CARERSFirstName ";
             App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=1006&szSQL=" + App.Encrypt(szSQL),
-                          new Func<string, bool>(HandleReturn1006),
-                          new Func<FailData, bool>(HandleFail), true, null, IncidentDetails.m_bOffline);
+                          HandleReturn1006,
+                          HandleFail, true, null, IncidentDetails.m_bOffline);
 
             szSQL = "select DOC_ID, StatutoryNotificationsDescription from template_60103 order by StatutoryNotificationsDescription ";
             App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60103&szSQL=" + App.Encrypt(szSQL),
-                          new Func<string, bool>(HandleReturn60103),
-                          new Func<FailData, bool>(HandleFail), true, null, IncidentDetails.m_bOffline);
+                          HandleReturn60103,
+                          HandleFail, true, null, IncidentDetails.m_bOffline);
 
             cbGrade.Items.Add("Registered Manager");
             cbGrade.Items.Add("Deputy Manager");
@@ -164,8 +164,8 @@ namespace Care_Logger.Views
             {
 
                 App.mp.CallServerFunctionRetryOff(this, szSQL,
-                                             new Func<string, bool>(HandleSave60111),
-                                             new Func<FailData, bool>(HandleSendFail), true, "SavedRecord", IncidentDetails.m_bOffline);
+                                             HandleSave60111,
+                                             HandleSendFail, true, "SavedRecord", IncidentDetails.m_bOffline);
 
             }
         }
@@ -235,8 +235,8 @@ namespace Care_Logger.Views
                 }
                 string szSQL2 = "select DOC_ID, StatutoryNotificationsSigningXRefRefId, StatutoryNotificationsSigningXRefNameId from template_60115 where StatutoryNotificationsSigningXRefNameId in (" + szIDs + ")";
                 App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60115&szSQL=" + App.Encrypt(szSQL2),
-                                              new Func<string, bool>(HandleReturn60115),
-                                              new Func<FailData, bool>(HandleFail), true, null, IncidentDetails.m_bOffline);
+                                              HandleReturn60115,
+                                              HandleFail, true, null, IncidentDetails.m_bOffline);
 
 
             }
@@ -335,8 +335,8 @@ namespace Care_Logger.Views
             // The signatures' notifications are named from this list, so they are asked for after it.
             string szSQL = "select NotificationSigningDate, NotificationSigningStaffName, NotificationSigningStaffGrade, DOC_ID from template_60111 where NotificationSigningRefId=" + IncidentDetails.m_nID.ToString() + " order by NotificationSigningDate ";
             App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60111&szSQL=" + App.Encrypt(szSQL),
-                           new Func<string, bool>(HandleReturn),
-                           new Func<FailData, bool>(HandleFail), true, null, IncidentDetails.m_bOffline);
+                           HandleReturn,
+                           HandleFail, true, null, IncidentDetails.m_bOffline);
             return true;
         }
 

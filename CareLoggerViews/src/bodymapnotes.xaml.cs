@@ -290,7 +290,6 @@ namespace Care_Logger.Views
             string szOut = "";
             if (tbObservation.Text != null && tbObservation.Text != "")
             {
-                DateTime dt = DateTime.Now;
                 // The observation is numbered one past the current note count, so with 3 notes the
                 // new record ends ":::4;;;".
                 szOut = szOut + tbObservation.Text + ":::" + m_szItemID + ":::" + (m_bmo.getNoteItems().Count+1).ToString() + ";;;";

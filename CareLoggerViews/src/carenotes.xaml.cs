@@ -61,7 +61,7 @@ namespace Care_Logger.Views
             // The evaluation list is requested as soon as the page is built. The key "Evaluations"
             // plus the person id is passed on, together with the offline flag, for the call's
             // stored or offline handling.
-            App.mp.CallServerFunctionRetryOff(this, "HCAndroidEvaluations?nID=" + szID, new Func<String, bool>(HandleReturn), new Func<FailData, bool>(HandleFail), true, "Evaluations" + szID, m_bOffline);
+            App.mp.CallServerFunctionRetryOff(this, "HCAndroidEvaluations?nID=" + szID, HandleReturn, HandleFail, true, "Evaluations" + szID, m_bOffline);
         }
         /// <summary>
         /// This only applies colours and the name from App.mp. It runs right after
@@ -266,7 +266,7 @@ namespace Care_Logger.Views
             // day followed by " 07:05:00".
             String pdate = DateFrom.Date.ToString("yyyy-MM-dd ") + FromTime.Time.Hours.ToString("D2") + ":" + FromTime.Time.Minutes.ToString("D2") + ":00";
             String szIn = "HCAndroidSaveEvalCommentDate?phonetime=" + pdate +"&nNameID=" + m_szID + "&name=" + App.Encrypt(App.mp.m_szLastUser) + "&nEvalID=" + szEvaluationsRows[cbEvaluations.SelectedIndex][1] + "&eval=" + App.Encrypt(szEvaluationsRows[cbEvaluations.SelectedIndex][0]) + "&nOptID=0" + "&EvalItems=" + arr + "&nPlanID=" + nPlanID + "&szComment=" + App.Encrypt(szComments) + "&actualtime=" + mydate;
-            App.mp.CallServerFunctionRetryOff(this, szIn, new Func<String, bool>(HandleSave), new Func<FailData, bool>(HandleSendFail), true, "SavedRecord", m_bOffline);
+            App.mp.CallServerFunctionRetryOff(this, szIn, HandleSave, HandleSendFail, true, "SavedRecord", m_bOffline);
 
             return true;
         }
@@ -335,7 +335,7 @@ namespace Care_Logger.Views
                     // evaluation.
                     Xamarin.Forms.Application.Current.Properties["Evaluations"] = szEvaluationsRows[cbEvaluations.SelectedIndex][1];
 
-                    App.mp.CallServerFunctionRetryOff(this, "HCEvaluationsItemsFilled?nID=" + m_szID + "&nEvalID=" + this.szEvaluationsRows[cbEvaluations.SelectedIndex][1], new Func<String, bool>(HandleGeneral), new Func<FailData, bool>(HandleFail), true, "EvaluationItem" + m_szID + ":::" + szEvaluationsRows[cbEvaluations.SelectedIndex][1], m_bOffline);
+                    App.mp.CallServerFunctionRetryOff(this, "HCEvaluationsItemsFilled?nID=" + m_szID + "&nEvalID=" + this.szEvaluationsRows[cbEvaluations.SelectedIndex][1], HandleGeneral, HandleFail, true, "EvaluationItem" + m_szID + ":::" + szEvaluationsRows[cbEvaluations.SelectedIndex][1], m_bOffline);
                     
                 }
             }
@@ -384,7 +384,7 @@ namespace Care_Logger.Views
             {
                 if (cbEvaluations.SelectedIndex >= 0)
                 {
-                    App.mp.CallServerFunctionRetryOff(this, "HCEvaluationsItemsFilled?nID=" + m_szID + "&nEvalID=" + this.szEvaluationsRows[cbEvaluations.SelectedIndex][1], new Func<String, bool>(HandleGeneral), new Func<FailData, bool>(HandleFail), true, "EvaluationItem" + m_szID + ":::" + szEvaluationsRows[cbEvaluations.SelectedIndex][1], m_bOffline);
+                    App.mp.CallServerFunctionRetryOff(this, "HCEvaluationsItemsFilled?nID=" + m_szID + "&nEvalID=" + this.szEvaluationsRows[cbEvaluations.SelectedIndex][1], HandleGeneral, HandleFail, true, "EvaluationItem" + m_szID + ":::" + szEvaluationsRows[cbEvaluations.SelectedIndex][1], m_bOffline);
                 }
             }
             return true;
@@ -739,7 +739,7 @@ namespace Care_Logger.Views
                 }
             }
             
-            App.mp.CallServerFunctionRetryOff(this, "AndroidCarePlans?nID=" + m_szID + "&szProblem=" + Uri.EscapeDataString(sp), new Func<String, bool>(HandlePlan), new Func<FailData, bool>(HandleFail), true, "CarePlan" + m_szID + ":::" + sp, m_bOffline);
+            App.mp.CallServerFunctionRetryOff(this, "AndroidCarePlans?nID=" + m_szID + "&szProblem=" + Uri.EscapeDataString(sp), HandlePlan, HandleFail, true, "CarePlan" + m_szID + ":::" + sp, m_bOffline);
             // init becomes true only after the form is built, which marks later dropdown changes
             // as made by the user.
             init = true;

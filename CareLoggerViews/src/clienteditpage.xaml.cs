@@ -99,7 +99,7 @@ namespace Care_Logger.Views
 				_JSonObjects jsoutput = JsonConvert.DeserializeObject<_JSonObjects>(szIn);
 				// Only the main form gets a refresh callback, so m_parent must be set before this
 				// button is used. The other forms pass null and leave the parent list as it was.
-				Navigation.PushAsync (new ClientEdit (jsoutput, m_szID, "0", m_bOffline, new Func<bool>(m_parent.Refresh), "clients", "Main - " + m_pagename, false));
+				Navigation.PushAsync (new ClientEdit (jsoutput, m_szID, "0", m_bOffline, m_parent.Refresh, "clients", "Main - " + m_pagename, false));
 			}
 			return true;
 		}

@@ -9,7 +9,6 @@ using System.Net;
 using System.IO;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 
 namespace Care_Logger.Views

@@ -194,10 +194,10 @@ namespace Care_Logger.Views
                         {
                             if (ur.Name.Trim().ToLower() == tbName.Text.Trim().ToLower())
                             {
-                                if (checkPassword(tbPassword.Text, ur.Password.ToString()))
+                                if (checkPassword(tbPassword.Text, ur.Password))
                                 {
                                     App.mp.szLogID = ur.DID.ToString();
-                                    App.mp.m_szLastUser = ur.Name.ToString();
+                                    App.mp.m_szLastUser = ur.Name;
                                     App.mp.m_nLoginID = ur.ID;
                                     Application.Current.Properties["User"] = ur.Name;
                                     tbPassword.Text = "";

@@ -29,7 +29,6 @@ namespace Care_Logger.Views
             NavigationPage.SetHasBackButton(this, false);
             m_bLogOut = false;
 
-            Waiter w = new Waiter();
             // The waiter runs on a background task, so the constructor does not wait for it.
             System.Threading.Tasks.Task.Factory.StartNew(() => Waiter.run());
         }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CareLogger.Tests
 {
-    /// <summary>Main menu, Service Users and the service user's care pages (issue 4).</summary>
+    /// <summary>Main menu, Service Users and the service user's care pages.</summary>
     public class ServiceUserTests
     {
         /// <summary>Logs in as carol, opens Service Users and runs the commands.</summary>
