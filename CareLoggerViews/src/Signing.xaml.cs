@@ -233,8 +233,8 @@ namespace Care_Logger.Views
                         }
                     }
                 }
-                string szSQL2 = "select DOC_ID, StatutoryNotificationsSigningXRefRefId, StatutoryNotificationsSigningXRefNameId from template_60115 where StatutoryNotificationsSigningXRefNameId in (" + szIDs + ")";
-                App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60115&szSQL=" + App.Encrypt(szSQL2),
+                string szSQL = "select DOC_ID, StatutoryNotificationsSigningXRefRefId, StatutoryNotificationsSigningXRefNameId from template_60115 where StatutoryNotificationsSigningXRefNameId in (" + szIDs + ")";
+                App.mp.CallServerFunctionRetryOff(this, "GetSQLData?TID=60115&szSQL=" + App.Encrypt(szSQL),
                                               HandleReturn60115,
                                               HandleFail, true, null, IncidentDetails.m_bOffline);
 

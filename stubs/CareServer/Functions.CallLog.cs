@@ -1,5 +1,5 @@
 // Stand-in for the app's care server (which can't be had): the call log and its report
-// (protocol §3.11; calllog.xaml.cs, calllogreport.xaml.cs, calllogreportpage.cs).
+// (protocol §3.11; calllog.xaml.cs, calllogreport.xaml.cs, calllogreportpage.xaml.cs).
 using System.Xml.Linq;
 
 namespace CareServer;

@@ -1,5 +1,5 @@
 // Stand-in for the app's care server (which can't be had): messages between staff and holiday
-// requests (protocol §3.9; messages.xaml.cs, addmessage.Xaml.cs).
+// requests (protocol §3.9; messages.xaml.cs, addmessage.xaml.cs).
 using System.Globalization;
 
 namespace CareServer;
