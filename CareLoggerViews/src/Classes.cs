@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 
 namespace Care_Logger.Views
